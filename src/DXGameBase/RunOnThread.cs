@@ -1,0 +1,51 @@
+using System.Security.Principal;
+using System.Threading;
+using System.Windows.Forms;
+using System.Diagnostics;
+using Microsoft.DirectX;
+using CuteJigsawPuzzle.UI;
+using Microsoft.DirectX.Direct3D;
+
+namespace DXGameBase
+{
+    /// <summary>
+    /// This class is used to run an EXE.
+    /// </summary>
+    public class RunOnThread
+    {
+        private string m_command;
+        // The thread that starts the exe.
+        private Thread thread;
+
+        public RunOnThread(string _command)
+        {
+            // The command is stored before Run so the new thread never reads an unset value.
+            m_command = _command;
+            Run();
+        }
+
+        // This is the thread function.
+        private void DoSomethingOnAThread()
+        {
+            // Any failure to start the process, such as a missing file, is swallowed, so the
+            // caller is never told.
+            try
+            {
+                // Start the application
+                Process proc = new Process();
+
+                proc.StartInfo.FileName = m_command;
+                proc.Start();
+            }
+            catch { }
+        }
+
+        private void Run()
+        {
+            // Starting on a separate thread keeps the constructor from blocking the caller while
+            // the process launches.
+            thread = new Thread(new ThreadStart(this.DoSomethingOnAThread));
+            thread.Start();
+        }
+    }
+}
