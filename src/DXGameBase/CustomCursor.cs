@@ -69,4 +69,21 @@ namespace DXGameBase
             _g.DrawImageDX(ref s_textureManager.GetTexture(cursor.m_textureID).m_texture, r, v0, v, System.Drawing.Color.White);
         }
     }
+
+    /// <summary>
+    /// Cursor ids that Draw shifts half a cell towards the side they resize; the ids share one
+    /// space with the "cursor" + id animations.
+    /// </summary>
+    public class AW_Platform_Cursors
+    {
+        public const int IDC_SIZENWSE = 1;
+        public const int IDC_SIZENESW = 2;
+        public const int IDC_SIZESWNE = 3;
+        public const int IDC_SIZESENW = 4;
+        public const int IDC_SIZEWE = 5;
+        public const int IDC_SIZEEW = 6;
+        public const int IDC_SIZENS = 7;
+        public const int IDC_SIZESN = 8;
+        public const int IDC_SELECTSUCCES = 9;
+    }
 }

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
 using Microsoft.DirectX;
-using CuteJigsawPuzzle.UI;
 using Microsoft.DirectX.Direct3D;
 
 namespace DXGameBase

@@ -16,6 +16,23 @@ namespace JigsawPuzzle
 {
 	public class GameJigsaw : Game
 	{
+		/// <summary>
+		/// Cursor ids for SetCursor, drawn from the "cursor" + id animations.
+		/// </summary>
+		public class CursorMode
+		{
+			public const int normal = 0;
+			public const int resizePuzzleTopRight = AW_Platform_Cursors.IDC_SIZENWSE;
+			public const int resizeTray = AW_Platform_Cursors.IDC_SIZENESW;
+			public const int resizePuzzleBottomLeft = AW_Platform_Cursors.IDC_SIZESWNE;
+			public const int resizePuzzleBottomRight = AW_Platform_Cursors.IDC_SIZESENW;
+			public const int resizePuzzleRight = AW_Platform_Cursors.IDC_SIZEWE;
+			public const int resizePuzzleLeft = AW_Platform_Cursors.IDC_SIZEEW;
+			public const int resizePuzzleBottom = AW_Platform_Cursors.IDC_SIZENS;
+			public const int resizePuzzleTop = AW_Platform_Cursors.IDC_SIZESN;
+			public const int moveTray = AW_Platform_Cursors.IDC_SELECTSUCCES;
+		}
+
 		const int SHADOW_OFFSET = 4;
 
 		static public Color m_shadowColor = Color.FromArgb(128, 0, 0, 0);

@@ -202,6 +202,14 @@ namespace JigsawPuzzle
       public const int count = 13;
     }
 
+    /// <summary>
+    /// What a click on the tray hit, as Clicked returns it.
+    /// </summary>
+    public class SelectType
+    {
+      public const int TRAY_CLICKED = Buttons.content;
+    }
+
     public void CalculateTraysButtons()
     {
       CalculateTraysButtons(m_onscreen.X, m_onscreen.Y, false);
