@@ -2133,7 +2133,7 @@ namespace JigsawPuzzle
 				// (GiftBase.exe again among them), then one zero byte, then a text header, then
 				// the header's length as four little-endian bytes. A reader can find the header by
 				// reading the last four bytes and stepping back that many characters.
-				File.WriteAllBytes(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory) + "\\CuteJigsawPuzzleGift.exe", lstBytesResult.ToArray());
+				File.WriteAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "CuteJigsawPuzzleGift.exe"), lstBytesResult.ToArray());
 			}
 			catch (Exception ex)
 			{

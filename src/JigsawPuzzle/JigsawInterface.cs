@@ -53,8 +53,8 @@ namespace JigsawPuzzle
 		public const int NR_MAX_COLOURS = 18;
 		public const int NR_MAX_PATTERNS = 6;
 
-		private static String s_projectPath = "JigsawFiles\\";
-		private static String s_tempPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\CuteJigsawPuzzle\\JigsawFiles\\";
+		private static String s_projectPath = "JigsawFiles" + Path.DirectorySeparatorChar;
+		private static String s_tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CuteJigsawPuzzle", "JigsawFiles") + Path.DirectorySeparatorChar;
 		private static String s_programTitle = "Cute Jigsaw Puzzle";
 		private static String s_version = "1.0.19";
 
@@ -1561,7 +1561,7 @@ namespace JigsawPuzzle
 								// The puzzle path is \Titles\<title>\<folder>\<folder>. Its .dat
 								// file (under the temp folder) and its .inf file (under the
 								// project folder) are found by changing the extension.
-								String imageID = "\\Titles\\" + m_uiImageManager.GetControlText("title" + (i+1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1));
+								String imageID = Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (i+1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1));
 								Scores jigsawScores = new Scores(s_tempPath, Path.ChangeExtension(imageID, ".dat"));
 
 								jigsaw.m_scores = jigsawScores;
@@ -1581,7 +1581,7 @@ namespace JigsawPuzzle
 						{
 							if(m_uiTitles[i].m_controlPressed == "info" + (j+1))
 							{
-								String imageID = "\\Titles\\" + m_uiImageManager.GetControlText("title" + (i+1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1));
+								String imageID = Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (i+1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j+1));
 								FileDescription fileDesc = new FileDescription(s_projectPath, Path.ChangeExtension(imageID, ".inf"));
 
 								if(fileDesc != null)
@@ -1806,7 +1806,7 @@ namespace JigsawPuzzle
 						{
 							// The .dat path mirrors the image's folder under the temp folder. That
 							// folder is created first so Save has somewhere to write.
-							String pathScoresDat = jigsaw.m_imageFileName.Substring(0, jigsaw.m_imageFileName.LastIndexOf('\\'));
+							String pathScoresDat = jigsaw.m_imageFileName.Substring(0, jigsaw.m_imageFileName.LastIndexOf(Path.DirectorySeparatorChar));
 
 							// force creating the directory
 							Directory.CreateDirectory(s_tempPath + pathScoresDat);
@@ -2398,7 +2398,7 @@ namespace JigsawPuzzle
 		{
 			// Marks each thumbnail on a title page with a completed, uncompleted or best-time
 			// badge for the current user. It returns how many thumbnails it found.
-			String dirImages = s_projectPath + "\\Titles\\" + _title;
+			String dirImages = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
 
 			int positions = 0;
 
@@ -2408,14 +2408,14 @@ namespace JigsawPuzzle
 			{
 				if ((File.GetAttributes(d) & FileAttributes.Directory) == FileAttributes.Directory)
 				{
-					String title = d.Substring(d.LastIndexOf("\\") + 1);
+					String title = d.Substring(d.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
 					if(!title.Contains(".svn"))
 					{
-						int start = d.LastIndexOf("\\") + 1;
+						int start = d.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 						int end = d.LastIndexOf(".") - start;
 
-						string tmpFile = d + "\\" + d.Substring(start, end) + ".thb";
+						string tmpFile = d + Path.DirectorySeparatorChar + d.Substring(start, end) + ".thb";
 
 						// The grid holds five thumbnails per row, 200 apart horizontally and 215
 						// apart vertically, starting at 270,130. The sixth thumbnail wraps to
@@ -2506,7 +2506,7 @@ namespace JigsawPuzzle
 			// Builds the thumbnail buttons, badges and info and score buttons for one title.
 			// _index is the running total of puzzles in earlier titles, so IDs continue from
 			// there.
-			String dirImages = s_projectPath + "\\Titles\\" + _title;
+			String dirImages = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
 
 			int positions = 0;
 
@@ -2516,7 +2516,7 @@ namespace JigsawPuzzle
 			{
 				if ((File.GetAttributes(d) & FileAttributes.Directory) == FileAttributes.Directory)
 				{
-					String title = d.Substring(d.LastIndexOf("\\") + 1);
+					String title = d.Substring(d.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 					// Folder names are expected to carry an extension. The short title drops it
 					// and turns underscores into spaces.
 					String shortTitle = title.Substring(0, title.LastIndexOf("."));
@@ -2526,9 +2526,9 @@ namespace JigsawPuzzle
 					{
 						List<Extras> txtExtras = new List<Extras>();
                     
-						int start = d.LastIndexOf("\\") + 1;
+						int start = d.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 						int end = d.LastIndexOf(".") - start;
-						string tmpFile = d + "\\" + d.Substring(start, end) + ".thb";
+						string tmpFile = d + Path.DirectorySeparatorChar + d.Substring(start, end) + ".thb";
 
 						if(positions % 5 == 0)
 						{
@@ -3216,7 +3216,7 @@ namespace JigsawPuzzle
 		{
 			// Adds one checkbox per non-empty title folder, 74 apart from y = 200, followed by a
 			// "More puzzles" button in the next slot.
-			String dirImages = s_projectPath + "\\Titles";
+			String dirImages = s_projectPath + Path.DirectorySeparatorChar + "Titles";
 
 			int titles = 0;
 			int positions = 0;
@@ -3227,7 +3227,7 @@ namespace JigsawPuzzle
 			{
 				if ((File.GetAttributes(d) & FileAttributes.Directory) == FileAttributes.Directory)
 				{
-					String title = d.Substring(d.LastIndexOf("\\") + 1);
+					String title = d.Substring(d.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
 					if(!title.Contains(".svn"))
 					{
@@ -3298,9 +3298,9 @@ namespace JigsawPuzzle
 
 		private void LoadThumbnails(String _title)
 		{
-			String dirImages = s_projectPath + "\\Titles\\" + _title;
+			String dirImages = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
 
-			String thumbFile = Path.GetFullPath(dirImages) + "\\" + _title + ".png";
+			String thumbFile = Path.GetFullPath(dirImages) + Path.DirectorySeparatorChar + _title + ".png";
 
 			// The title atlas is cached as <title>.png and only built when that file is missing. A
 			// 1024-pixel square fits 64 cells of 128.
@@ -3314,14 +3314,14 @@ namespace JigsawPuzzle
 				{
 					if ((File.GetAttributes(d) & FileAttributes.Directory) == FileAttributes.Directory)
 					{
-						String title = d.Substring(d.LastIndexOf("\\") + 1);
+						String title = d.Substring(d.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
 						if(!title.Contains(".svn"))
 						{
-							int start = d.LastIndexOf("\\") + 1;
+							int start = d.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 							int end = d.LastIndexOf(".") - start;
 
-							string tmpFile = d + "\\" + d.Substring(start, end) + ".thb";
+							string tmpFile = d + Path.DirectorySeparatorChar + d.Substring(start, end) + ".thb";
 
 							if(File.Exists(tmpFile))
 							{
@@ -3410,7 +3410,7 @@ namespace JigsawPuzzle
 					jigsaw.m_levelID++;
 					jigsaw.m_thumbnailID = "puzzleimage" + (jigsaw.m_levelID + 1 + CountTitlesImages(title));
 
-					string imageID = "\\Titles\\" + m_uiImageManager.GetControlText("title" + (title+1)) + "\\" + m_uiTitles[title].GetControlText("puzzlebutton" + (jigsaw.m_levelID + 1 + CountTitlesImages(title))) + "\\" + m_uiTitles[title].GetControlText("puzzlebutton" + (jigsaw.m_levelID + 1 + CountTitlesImages(title)));
+					string imageID = Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (title+1)) + Path.DirectorySeparatorChar + m_uiTitles[title].GetControlText("puzzlebutton" + (jigsaw.m_levelID + 1 + CountTitlesImages(title))) + Path.DirectorySeparatorChar + m_uiTitles[title].GetControlText("puzzlebutton" + (jigsaw.m_levelID + 1 + CountTitlesImages(title)));
 					FileDescription fileDesc = new FileDescription(s_projectPath, Path.ChangeExtension(imageID, ".inf"));
 
 					if(fileDesc != null)
@@ -3529,7 +3529,7 @@ namespace JigsawPuzzle
 		{
 			// _puzzle is the global index. The level ID is that index minus the puzzles in earlier
 			// titles.
-			String imageID = "\\Titles\\" + m_uiImageManager.GetControlText("title" + (_title+1)) + "\\" + m_uiTitles[_title].GetControlText("puzzlebutton" + (_puzzle+1)) + "\\" + m_uiTitles[_title].GetControlText("puzzlebutton" + (_puzzle+1));
+			String imageID = Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (_title+1)) + Path.DirectorySeparatorChar + m_uiTitles[_title].GetControlText("puzzlebutton" + (_puzzle+1)) + Path.DirectorySeparatorChar + m_uiTitles[_title].GetControlText("puzzlebutton" + (_puzzle+1));
 
 			jigsaw.m_thumbnailID = "puzzleimage" + (_puzzle + 1);
 			jigsaw.m_levelID = _puzzle - CountTitlesImages(_title);
