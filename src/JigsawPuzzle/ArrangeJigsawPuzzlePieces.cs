@@ -212,9 +212,8 @@ namespace JigsawPuzzle
             {
                 for (int i = 0; i < d; i++)
                 {
-                    // The bounds are inclusive, so the skipped area can be larger than n_hole and
-                    // the last pieces may find no cell.
-                    if (i >= d2 && i <= d3 && j >= n_y2 && j <= n_y3)
+                    // The upper bounds are exclusive, so exactly n_hole cells are skipped.
+                    if (i >= d2 && i < d3 && j >= n_y2 && j < n_y3)
                     {
 
                     }

@@ -629,9 +629,9 @@ namespace JigsawPuzzle
 		{
 			BlowAirInertia();
 
-			for (int i=0; i<m_pieces.Count; i++)
+			for (int i=0; i<_pieces.Count; i++)
 			{
-				m_pieces[i].BlowAir(_x, _y);
+				_pieces[i].BlowAir(_x, _y);
 			}
 		}
 

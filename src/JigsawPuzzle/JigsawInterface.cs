@@ -988,7 +988,7 @@ namespace JigsawPuzzle
 							m_uiOptions.SetCheckbox("difficultymedium", true);
 							m_uiOptions.SetCheckbox("difficultyhard", false);
 
-							jigsaw.SetSnapDistance(0);
+							jigsaw.SetSnapDistance(1);
 
 							m_uiOptions.m_controlPressed = null;
 
@@ -1002,7 +1002,7 @@ namespace JigsawPuzzle
 							m_uiOptions.SetCheckbox("difficultymedium", false);
 							m_uiOptions.SetCheckbox("difficultyhard", true);
 
-							jigsaw.SetSnapDistance(0);
+							jigsaw.SetSnapDistance(2);
 
 							m_uiOptions.m_controlPressed = null;
 
@@ -1186,14 +1186,14 @@ namespace JigsawPuzzle
 							if(m_settings.GetLastUser().m_ghostImage == "On")
 							{
 								m_settings.GetLastUser().m_ghostImage = "Off";
-								m_uiGame.SetCheckbox("ghostimage", false);
+								m_uiMenu.SetCheckbox("ghostimage", false);
 								m_textureManager.ChangeBackground(m_device, m_settings.GetLastUser().m_colorSelected, "pattern" + (m_settings.GetLastUser().m_patternSelected + 1) + "select1");
 								jigsaw.SetGhost(false);
 							}
 							else
 							{
 								m_settings.GetLastUser().m_ghostImage = "On";
-								m_uiGame.SetCheckbox("ghostimage", true);
+								m_uiMenu.SetCheckbox("ghostimage", true);
 								m_textureManager.ChangeBackground(m_device, m_settings.GetLastUser().m_colorSelected, "pattern" + (m_settings.GetLastUser().m_patternSelected + 1) + "select1");
 								jigsaw.SetGhost(true);
 							}
@@ -1208,13 +1208,13 @@ namespace JigsawPuzzle
 							if(m_settings.GetLastUser().m_thumbnailImage == "On")
 							{
 								m_settings.GetLastUser().m_thumbnailImage = "Off";
-								m_uiGame.SetCheckbox("thumbnailimage", false);
+								m_uiMenu.SetCheckbox("thumbnailimage", false);
 								jigsaw.HidePicture();
 							}
 							else
 							{
 								m_settings.GetLastUser().m_thumbnailImage = "On";
-								m_uiGame.SetCheckbox("thumbnailimage", true);
+								m_uiMenu.SetCheckbox("thumbnailimage", true);
 								jigsaw.ShowPicture();
 							}
 
@@ -1637,17 +1637,13 @@ namespace JigsawPuzzle
 					{
 						if(m_uiUserName.m_controlPressed == ("users" + (i+1)))
 						{
-							// save current user
-							String currentUser = m_settings.m_lastUser;
-
 							// new last user
 							m_settings.m_lastUser = m_uiUserName.GetControlText("users" + (i+1));
 
-							// The user who was current before is removed and added again, so it is
-							// re-entered in the user list. The clicked name becomes m_lastUser
-							// before this step.
-							m_settings.RemoveUser(currentUser);
-							m_settings.AddUser(currentUser);
+							// The clicked user is moved to the end of the user list with its own
+							// settings, so it is saved as the last user.
+							m_settings.AddUser(m_settings.m_lastUser);
+							InitUserSettings();
 
 							m_uiUserName.Close();
 							m_uiUserName.m_controlPressed = null;
@@ -1721,7 +1717,7 @@ namespace JigsawPuzzle
 					GameJigsaw.m_grayed = false;
 					GameJigsaw.s_playPuzzle.m_trays.m_uiPicture.m_grayed = false;
 
-					m_uiGame.SetCheckbox("gamepause", false);
+					m_uiMenu.SetCheckbox("gamepause", false);
 				}
 
 				// If the player closed the picture tray by hand, the Off state is saved so the
@@ -2200,10 +2196,7 @@ namespace JigsawPuzzle
 						{
 							if(m_uiTitles[i] != null && m_uiTitles[i].m_visible == true)
 							{
-								if(i > 0)
-									CountTitlesImages(i);
-
-								StartPuzzle(i, GetSelectedPuzzle(i));
+								StartPuzzle(i, CountTitlesImages(i) + GetSelectedPuzzle(i));
 								return;
 							}
 						}
@@ -2432,7 +2425,10 @@ namespace JigsawPuzzle
 						{
 							Bitmap thbImage = new Bitmap(tmpFile);
 
-							Scores scores = new Scores("", Path.ChangeExtension(tmpFile, ".dat"));
+							// Scores and saves are kept in the per-user folder, under the same
+							// relative path as the thumbnail.
+							String userFile = s_tempPath + tmpFile.Substring(Path.GetFullPath(s_projectPath).Length);
+							Scores scores = new Scores("", Path.ChangeExtension(userFile, ".dat"));
 
 							_ui.RemoveControl("completed");
 							_ui.RemoveControl("besttime");
@@ -2458,7 +2454,7 @@ namespace JigsawPuzzle
 								// A puzzle with no save file for this user (.sav.<user>) counts as
 								// new and gets the uncompleted badge. A puzzle that was started
 								// but not finished gets no badge.
-								if(File.Exists(Path.ChangeExtension(tmpFile, ".sav") + "." + m_settings.m_lastUser) == false)
+								if(File.Exists(Path.ChangeExtension(userFile, ".sav") + "." + m_settings.m_lastUser) == false)
 								{
 									// new puzzle
 									List<Extras> uncompletedExtras = new List<Extras>();
@@ -2926,6 +2922,10 @@ namespace JigsawPuzzle
 						break;
 					}
 				}
+
+				// The board snaps at the user's saved difficulty.
+				if(jigsaw != null)
+					jigsaw.SetSnapDistance(m_settings.GetLastUser().m_snapDistance);
 
 				if(m_settings.GetLastUser().m_sound == "On")
 				{
@@ -3405,7 +3405,7 @@ namespace JigsawPuzzle
 
 				jigsaw.Deactivate();
 
-				if(jigsaw.m_levelID < CountImages(title))
+				if(jigsaw.m_levelID < CountImages(title) - 1)
 				{
 					jigsaw.m_levelID++;
 					jigsaw.m_thumbnailID = "puzzleimage" + (jigsaw.m_levelID + 1 + CountTitlesImages(title));
@@ -3537,18 +3537,19 @@ namespace JigsawPuzzle
 			FileDescription fileDesc = new FileDescription(s_projectPath, Path.ChangeExtension(imageID, ".inf"));
 
 			if(fileDesc != null)
-			{
-				jigsaw.m_trays.m_uiPicture.SetControlText("thumbnailpicture1", fileDesc.m_title);
 				jigsaw.m_cutout = m_isGift == false ? m_cutoutsManager.GetCutout(fileDesc.m_shape) : null;
-			}
 
 			m_uiGame.SetControlText("puzzleuser", "User: " + m_settings.GetLastUser().m_userName);
 
 			jigsaw.SetHiddenObjectMode(m_findObjectMode);
 			jigsaw.CreatePuzzle(imageID.Substring(0, imageID.LastIndexOf(".")) + ".cut", m_device);
 
+			// The picture window's title is set after CreatePuzzle, which replaces the trays.
 			if(fileDesc != null)
+			{
+				jigsaw.m_trays.m_uiPicture.SetControlText("thumbnailpicture1", fileDesc.m_title);
 				m_uiGame.SetControlText("puzzletitle", fileDesc.m_title);
+			}
 
 			m_uiTitles[_title].GetControlText("puzzlebutton" + (_puzzle+1));
 
