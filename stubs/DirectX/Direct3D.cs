@@ -104,11 +104,20 @@ namespace Microsoft.DirectX.Direct3D
             tint.Matrix11 = _color.G / 255f;
             tint.Matrix22 = _color.B / 255f;
             tint.Matrix33 = _color.A / 255f;
+            // libgdiplus applies the matrix to the whole image it is given, and its points overload
+            // ignores the world transform: a copy of the source rectangle alone is drawn into a
+            // destination rectangle.
+            Rectangle part = Rectangle.Intersect(_srcRect, new Rectangle(0, 0, _texture.m_bitmap.Width, _texture.m_bitmap.Height));
+            if (part.Width <= 0 || part.Height <= 0)
+            {
+                return;
+            }
+            Rectangle target = new Rectangle((int)Math.Round(dest.X) + part.X - _srcRect.X, (int)Math.Round(dest.Y) + part.Y - _srcRect.Y, part.Width, part.Height);
+            using (Bitmap source = _texture.m_bitmap.Clone(part, PixelFormat.Format32bppArgb))
             using (ImageAttributes attributes = new ImageAttributes())
             {
                 attributes.SetColorMatrix(tint);
-                PointF[] corners = { dest.Location, new PointF(dest.Right, dest.Top), new PointF(dest.Left, dest.Bottom) };
-                g.DrawImage(_texture.m_bitmap, corners, _srcRect, GraphicsUnit.Pixel, attributes);
+                g.DrawImage(source, target, 0, 0, part.Width, part.Height, GraphicsUnit.Pixel, attributes);
             }
         }
     }
