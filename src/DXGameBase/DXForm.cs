@@ -46,6 +46,7 @@ namespace DXGameBase
             {
                 m_game.SetMinimized(false);
                 WindowState = FormWindowState.Minimized;
+                m_game.Minimize();
             }
             if (m_game.IsMaximized())
             {
@@ -78,6 +79,7 @@ namespace DXGameBase
             if (m_device == null)
                 return;
 
+            // Minimized by other means, the game is told as by its own button.
             if (WindowState == FormWindowState.Minimized)
             {
                 m_game.Minimize();
