@@ -1,3 +1,4 @@
+using System;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
@@ -34,6 +35,13 @@ namespace DXGameBase
                 Process proc = new Process();
 
                 proc.StartInfo.FileName = m_command;
+
+                // Mono cannot open an address by itself: the desktop's opener is started with it.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    proc.StartInfo.FileName = "xdg-open";
+                    proc.StartInfo.Arguments = "\"" + m_command + "\"";
+                }
                 proc.Start();
             }
             catch { }

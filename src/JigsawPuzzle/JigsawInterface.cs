@@ -762,10 +762,7 @@ namespace JigsawPuzzle
 
 				if(m_appDemoClosed == false)
 				{
-					Process demoWeb = new Process();
-
-					demoWeb.StartInfo.FileName = "http://www.shop.example/jigsaw_puzzle/buy_jigsaw_puzzle_demo.php";
-					demoWeb.Start();
+					m_thread = new RunOnThread("http://www.shop.example/jigsaw_puzzle/buy_jigsaw_puzzle_demo.php");
 
 					m_appDemoClosed = true;
 				}
@@ -779,10 +776,7 @@ namespace JigsawPuzzle
 			{
 				m_uiBuy.MouseDown(posX, posY);
 
-				Process demoWeb = new Process();
-
-				demoWeb.StartInfo.FileName = "http://www.shop.example/jigsaw_puzzle/buy_jigsaw_puzzle_demo.php";
-				demoWeb.Start();
+				m_thread = new RunOnThread("http://www.shop.example/jigsaw_puzzle/buy_jigsaw_puzzle_demo.php");
 
 				m_uiBuy.Close();
 

@@ -12,7 +12,7 @@ namespace Mahjong
 {
     public class MahjongInterface : GameInterface
     {
-        private static string s_projectPath = "..\\\\MahjongFiles\\\\";
+        private static string s_projectPath = ".." + Path.DirectorySeparatorChar + "MahjongFiles" + Path.DirectorySeparatorChar;
         private static string s_programTitle = "Brasator Mahjong";
         private static string s_version = "1.0.1";
         private const string s_uiWin = "ui_win.txt";
@@ -272,6 +272,7 @@ namespace Mahjong
             if (m_uiWin!=null)
             {
                 m_uiWin.SetScale(m_sx, m_sy);
+                m_uiWin.SetBackgroundScale(m_sxBkg, m_syBkg);
             }
             if (m_uiHallOfFame != null)
             {
@@ -487,6 +488,7 @@ namespace Mahjong
             {
                 m_uiOptions.MouseDown(mousex, mousey);
                 m_settings.GetLastUser().m_soundVolume = m_uiOptions.GetSliderValue("slider1");
+                SoundPlayer.SetVolume(m_settings.GetLastUser().m_soundVolume);
                 m_settings.GetLastUser().m_musicVolume = m_uiOptions.GetSliderValue("slider2");
                 // The DirectX Audio volume runs from -10000 (silent) to 0 (full), in hundredths of
                 // a decibel. The slider value is scaled by 100, so 0 gives -10000, 50 gives -5000
@@ -563,9 +565,11 @@ namespace Mahjong
                                 {
                                     m_sound.Stop();
                                 }
+                                SoundPlayer.SoundsStop();
                             }
                             else
                                 m_settings.GetLastUser().m_sound = "On";
+                            SoundPlayer.EnableSound(m_settings.GetLastUser().m_sound == "On");
                             m_uiOptions.SetCheckbox("sound", m_settings.GetLastUser().m_sound == "On" ? false : true);
                             m_uiOptions.m_controlPressed = null;
                             return;
@@ -587,11 +591,12 @@ namespace Mahjong
                         case "exitoptions":
                             m_uiOptions.Close();
                             m_settings.GetLastUser().m_soundVolume = m_uiOptions.GetSliderValue("slider1");
+                            SoundPlayer.SetVolume(m_settings.GetLastUser().m_soundVolume);
                             m_settings.GetLastUser().m_musicVolume = m_uiOptions.GetSliderValue("slider2");
                             {
                                 // This check uses < where the other volume paths use <=, so a
                                 // slider at 0 sets -10000 here rather than -9999.
-                                int _m_musicVolume = -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
+                                _m_musicVolume = -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
                                 if (_m_musicVolume < -10000) { _m_musicVolume = -9999; }
                                 if (m_music != null && m_music.Playing)
                                 {
@@ -830,9 +835,9 @@ namespace Mahjong
                     {
                         if (m_uiTitles[i].m_controlPressed == "halloffame" + (j + 1))
                         {
-                            // The path has the form Titles\<title folder>\<button text>\<button
-                            // text>, with the extension changed to .dat.
-                            string _score = s_projectPath + "\\" + "Titles\\" + m_uiImageManager.GetControlText("title" + (i + 1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1));
+                            // The path has the form Titles\<title folder>\<button text>, with the
+                            // extension changed to .dat: the layout's table beside its .lay file.
+                            string _score = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (i + 1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1));
                             Scores _scores = new Scores("", Path.ChangeExtension(_score, ".dat")); 
                             m_uiHallOfFame.InitScores(_scores);
                             m_uiHallOfFame.Show();
@@ -846,7 +851,7 @@ namespace Mahjong
                         {
                             // The button text is the thumbnail file name. The layout is the same
                             // name with the .lay extension.
-                            string gameFile = s_projectPath + "\\" + "Titles\\" + m_uiImageManager.GetControlText("title" + (i + 1)) + "\\" + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1));
+                            string gameFile = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (i + 1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1));
                             mahjong.Load(Path.ChangeExtension(gameFile, ".lay"));
                             // Shuffle must come before GenerateLevel so the level is built from
                             // the shuffled tiles.
@@ -1093,6 +1098,7 @@ namespace Mahjong
                 if (m_uiOptions.MouseMove(mousex, mousey, e.Button) && e.Button == MouseButtons.Left)
                 {
                     m_settings.GetLastUser().m_soundVolume = m_uiOptions.GetSliderValue("slider1");
+                    SoundPlayer.SetVolume(m_settings.GetLastUser().m_soundVolume);
                     m_settings.GetLastUser().m_musicVolume = m_uiOptions.GetSliderValue("slider2"); 
                     {
                        int _m_musicVolume= -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
@@ -1249,6 +1255,9 @@ namespace Mahjong
                         }
                     default:
                         {
+                            // Typed keys go to the profile screen's name box while it exists.
+                            if (m_uiUserName != null)
+                                m_uiUserName.InputKey(keyData, KeyManager.GetKeyCode(ref msg, keyData));
                             break;
                         }
                 }
@@ -1364,7 +1373,7 @@ namespace Mahjong
         /// </summary>
         public bool LoadTitles(UInterface _ui)
         {
-            string path = s_projectPath + "\\Titles";
+            string path = s_projectPath + Path.DirectorySeparatorChar + "Titles";
             Rectangle r = new Rectangle(30, NR_MAX_PUZZLES, 220, 50);
             int index = 0, index1 = 0;
             //for each folder in the given path, load all thumbnails
@@ -1373,7 +1382,7 @@ namespace Mahjong
                 if ((File.GetAttributes(folder) & FileAttributes.Directory)
                           == FileAttributes.Directory)
                 {
-                    string dirName = folder.Substring(folder.LastIndexOf("\\") + 1);
+                    string dirName = folder.Substring(folder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     if (dirName.Contains(".svn") != true)
                     {
                         List<Extras> controlList = new List<Extras>();
@@ -1402,7 +1411,7 @@ namespace Mahjong
         /// </summary>
         public int LoadGames(UInterface _ui, string _title, int _index)
         {
-            string path = s_projectPath + "\\" + "Titles\\" + _title;
+            string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
             Rectangle r = new Rectangle(230, NR_MAX_PUZZLES, 220, 50);
             int index = 0;
             //for each file in the given path, load all thumbnails
@@ -1410,7 +1419,7 @@ namespace Mahjong
             {
                 if (Path.GetExtension(fileName) == ".thb")
                 {
-                    string name = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                    string name = fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     if (name.Contains(".svn") != true)
                     {
                         List<Extras> controlList = new List<Extras>();
@@ -1495,14 +1504,14 @@ namespace Mahjong
         public void LoadThumbnails(string _title)
         {
             Bitmap bitmap = new Bitmap(1024, 1024);
-            string path = s_projectPath + "\\" + "Titles\\" + _title;
+            string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
             int index = 0;
             //for each file in the given path, load all thumbnails
             foreach (string fileName in Directory.GetFiles(Path.GetFullPath(path)))
             {
                 if (Path.GetExtension(fileName) == ".thb")
                 {
-                    string name = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                    string name = fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     if (name.Contains(".svn") != true)
                     {
                         if (System.IO.File.Exists(fileName))
@@ -1519,7 +1528,7 @@ namespace Mahjong
                     }
                 }
             }
-            string combFile = Path.GetFullPath(path) + "\\" + _title + ".png";
+            string combFile = Path.GetFullPath(path) + Path.DirectorySeparatorChar + _title + ".png";
             bitmap.Save(combFile);
             TextureWrap _state1 = new TextureWrap(m_device, _title.ToLower(), "", combFile);
             m_textureManager.AddTexture(_title.ToLower(), _state1);
@@ -1530,7 +1539,7 @@ namespace Mahjong
         /// </summary>
         public int LoadDecorations(UInterface _ui, string _title, int _index)
         {
-            string path = s_projectPath + "\\" + "Titles\\" + _title;
+            string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
             Rectangle r = new Rectangle(230, NR_MAX_PUZZLES, 220, 50);
             int index = 0;
             //for each file in the given path, load all thumbnails
@@ -1538,7 +1547,7 @@ namespace Mahjong
             {
                 if (Path.GetExtension(fileName) == ".thb")
                 {
-                    string name = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                    string name = fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                     if (name.Contains(".svn") != true)
                     {
                         if (index % 4 == 0)
@@ -1604,7 +1613,7 @@ namespace Mahjong
                 string _title = m_uiImageManager.GetControlText("title" + (j + 1));
                 if (j == _index)
                 {
-                    string path = s_projectPath + "\\" + "Titles\\" + _title + "\\";
+                    string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title + Path.DirectorySeparatorChar;
                     mahjong.LoadTileSet(path, m_textureManager, m_device);
                 }
                 if (_title != null)
@@ -1657,14 +1666,16 @@ namespace Mahjong
                     m_uiOptions.SetCheckbox("difficultyhard", true);
                     break;
             }
+            // As in the options handlers, a ticked box means Off.
             if (m_settings.m_users[m_settings.m_lastUser].m_sound == "On")
-                m_uiOptions.SetCheckbox("sound", true);
-            else
                 m_uiOptions.SetCheckbox("sound", false);
-            if (m_settings.m_users[m_settings.m_lastUser].m_music == "On")
-                m_uiOptions.SetCheckbox("music", true);
             else
+                m_uiOptions.SetCheckbox("sound", true);
+            SoundPlayer.EnableSound(m_settings.m_users[m_settings.m_lastUser].m_sound == "On");
+            if (m_settings.m_users[m_settings.m_lastUser].m_music == "On")
                 m_uiOptions.SetCheckbox("music", false);
+            else
+                m_uiOptions.SetCheckbox("music", true);
 
             if (m_settings.m_users[m_settings.m_lastUser].m_ghostImage == "On")
                 m_uiGame.SetCheckbox("ghostimage", true);

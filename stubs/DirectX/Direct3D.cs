@@ -87,7 +87,8 @@ namespace Microsoft.DirectX.Direct3D
             {
                 _srcRect = new Rectangle(0, 0, _texture.m_bitmap.Width, _texture.m_bitmap.Height);
             }
-            if (_srcRect.Width <= 0 || _srcRect.Height <= 0 || _color.A == 0)
+            // A transform that flattens the sprite (a zero scale) draws nothing.
+            if (_srcRect.Width <= 0 || _srcRect.Height <= 0 || _color.A == 0 || Transform.M11 * Transform.M22 - Transform.M12 * Transform.M21 == 0)
             {
                 return;
             }
