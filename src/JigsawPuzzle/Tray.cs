@@ -272,7 +272,9 @@ namespace JigsawPuzzle
         {
           case Buttons.title:
             {
-              n.X = _x - m_draggableMarginWidth - s_draggedDepl.X;
+              // The title handle starts 32 px further in than the margin, so the grab point keeps
+              // its place on the tray.
+              n.X = _x - m_draggableMarginWidth - 32 - s_draggedDepl.X;
               n.Y = _y - m_draggableMarginHeight - s_draggedDepl.Y;
               break;
             }

@@ -98,6 +98,65 @@ public class Host : IDisposable
     /// </summary>
     public List<Piece> Pieces { get { return Get<List<Piece>>(Board, "m_pieces"); } }
 
+    public Piece Piece(int _n)
+    {
+        return Pieces.Find(p => p.m_originalCount == _n);
+    }
+
+    public static void Put(Piece _p, int _x, int _y)
+    {
+        _p.m_onscreen.X = _x;
+        _p.m_onscreen.Y = _y;
+    }
+
+    /// <summary>
+    /// Moves every loose piece to the bottom right corner, out of the way of the pieces a test lays out.
+    /// </summary>
+    public void Park()
+    {
+        foreach (Piece p in Pieces)
+            Put(p, 1000, 800);
+    }
+
+    /// <summary>
+    /// Lays _a at (100, 450), _b apart and the other pieces out of the way, then drags _b by its middle to its place
+    /// beside _a, off by (_dx, _dy). True if the two joined.
+    /// </summary>
+    public bool Join(Piece _a, Piece _b, int _dx = 0, int _dy = 0)
+    {
+        int count = Pieces.Count;
+        Park();
+        Put(_a, 100, 450);
+        Put(_b, 700, 450);
+        Tick(1);
+        int x = _b.m_onscreen.Width / 2;
+        int y = _b.m_onscreen.Height / 2;
+        Drag(700 + x, 450 + y, 100 + _b.m_orig.X - _a.m_orig.X + _dx + x, 450 + _b.m_orig.Y - _a.m_orig.Y + _dy + y);
+        return Pieces.Count < count;
+    }
+
+    /// <summary>
+    /// The per-user mirror of a puzzle's file: {user folder}/Titles/{title}/{folder}/{name}{_ext}.
+    /// </summary>
+    public static string UserFile(string _folder, string _ext)
+    {
+        string data = Path.Combine(s_run, "JigsawFiles");
+        string dir = Directory.GetDirectories(Path.Combine(data, "Titles"), _folder, SearchOption.AllDirectories)[0];
+        return Path.Combine(s_userFolder, dir.Substring(data.Length + 1), Path.GetFileNameWithoutExtension(_folder) + _ext);
+    }
+
+    /// <summary>
+    /// A field of a puzzle's .inf (title, author...).
+    /// </summary>
+    public static string Inf(string _folder, string _key)
+    {
+        string dir = Directory.GetDirectories(Path.Combine(s_run, "JigsawFiles", "Titles"), _folder, SearchOption.AllDirectories)[0];
+        foreach (string line in File.ReadAllLines(Path.Combine(dir, Path.GetFileNameWithoutExtension(_folder) + ".inf")))
+            if (line.StartsWith(_key + " "))
+                return line.Substring(_key.Length + 1);
+        return null;
+    }
+
     public static T Get<T>(object _o, string _field)
     {
         return (T)_o.GetType().GetField(_field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(_o);
@@ -153,17 +212,20 @@ public class Host : IDisposable
     {
         Rectangle r = _ui.GetControlPos(_id);
         Assert.False(r.IsEmpty, "no control " + _id);
-        float x = (r.X + r.Width / 2f) * (_bg ? 1280f / 1024f : 1);
-        float y = (r.Y + r.Height / 2f) * (_bg ? 1024f / 768f : 1);
+        float x = (r.X + r.Width / 2f) * m_game.m_width / (_bg ? 1024f : 1280f);
+        float y = (r.Y + r.Height / 2f) * m_game.m_height / (_bg ? 768f : 1024f);
         Down(x, y);
         Up(x, y);
         Tick(1);
     }
 
+    /// <summary>
+    /// A key down through the form's ProcessCmdKey.
+    /// </summary>
     public void Key(Keys _key)
     {
         Message msg = Message.Create(m_form.Handle, 0x100, IntPtr.Zero, IntPtr.Zero);
-        m_game.ProcessCmdKey(ref msg, _key);
+        typeof(DXForm).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_form, new object[] { msg, _key });
         Tick(1);
     }
 
@@ -177,41 +239,40 @@ public class Host : IDisposable
     }
 
     /// <summary>
-    /// The browser page and id of the puzzle whose folder is _folder (e.g. "halves.img").
+    /// Shows the browser page of the puzzle whose folder is _folder (e.g. "halves.img"); _n is its number there.
     /// </summary>
-    public int Find(string _folder, out string _id)
+    public UInterface Page(string _folder, out string _n)
     {
         for (int i = 0; i < JigsawInterface.NR_MAX_INTERFACES; i++)
             foreach (ControlText c in m_game.m_uiTitles[i].m_controls)
                 if (c.m_controlID.StartsWith("puzzlebutton") && c.m_text == _folder)
                 {
-                    _id = c.m_controlID;
-                    return i;
+                    _n = c.m_controlID.Substring("puzzlebutton".Length);
+                    if (!m_game.m_uiTitles[i].m_visible)
+                        Click(m_game.m_uiImageManager, "title" + (i + 1));
+                    return m_game.m_uiTitles[i];
                 }
         throw new Exception("no puzzle " + _folder);
     }
 
     /// <summary>
-    /// Shows the puzzle's title page, clicks its thumbnail and lets the pieces fly out.
+    /// Clicks the puzzle's thumbnail and lets the pieces fly out.
     /// </summary>
     public void Start(string _folder)
     {
-        string id;
-        int page = Find(_folder, out id);
-        if (!m_game.m_uiTitles[page].m_visible)
-            Click(m_game.m_uiImageManager, "title" + (page + 1));
-        Click(m_game.m_uiTitles[page], id);
+        string n;
+        Click(Page(_folder, out n), "puzzlebutton" + n);
         Tick(25);
     }
 
     /// <summary>
-    /// Opens the menu and clicks one of its controls.
+    /// Opens the menu, clicks one of its controls and waits for the menu to close (while it closes it still takes clicks).
     /// </summary>
     public void Menu(string _id)
     {
         Click(m_game.m_uiGame, "menudown");
-        Tick(UInterface.s_uiThreshold + 2);
         Click(m_game.m_uiMenu, _id, true);
+        Tick(UInterface.s_uiThreshold);
     }
 
     public void Dispose()
