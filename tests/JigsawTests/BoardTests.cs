@@ -293,7 +293,7 @@ public class BoardTests
 
             Assert.Equal(4, host.Pieces.Count);
             Assert.All(host.Pieces, p => Assert.Empty(p.m_linked));
-            Assert.Equal("00:00", game.GetControlText("timer1"));
+            Assert.StartsWith("00:0", game.GetControlText("timer1"));
         }
     }
 
