@@ -66,6 +66,8 @@ public class DebugTests
                 Assert.True(list.m_found[i], list.m_objects[i] + " found");
                 host.Up(p.m_onscreen.X, p.m_onscreen.Y);
                 host.Tick(41);
+                // the found object has flown to the list, where it may cover another: it is put away
+                Host.Put(p, -1000, -1000);
             }
 
             Assert.True(host.Board.m_gameCompleted);
