@@ -29,18 +29,10 @@ public class BoardTests
         return Color.FromArgb((int)texel[0, 0]).A;
     }
 
-    static Host Play(string _folder)
-    {
-        Host host = new Host();
-        host.Enter();
-        host.Start(_folder);
-        return host;
-    }
-
     [Fact]
     public void APieceDroppedByItsNeighbourJoinsItAndTheGroupMovesAsOne()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             Piece a = host.Piece(0), b = host.Piece(1);
             Assert.True(host.Join(a, b, 6, -5));
@@ -61,7 +53,7 @@ public class BoardTests
     [Fact]
     public void AClickInAPiecesTransparentGapTakesThePieceBelow()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             Piece a = host.Piece(0), b = host.Piece(1);
             Host.Put(a, 100, 450);
@@ -81,7 +73,7 @@ public class BoardTests
     [Fact]
     public void ABoxSelectionTakesThePiecesInsideAndTheyMoveTogether()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             Piece[] p = { host.Piece(0), host.Piece(1), host.Piece(2), host.Piece(3) };
             Host.Put(p[0], 100, 460);
@@ -110,7 +102,7 @@ public class BoardTests
     [Fact]
     public void TheRightButtonBlowsNearbyLoosePiecesAway()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             Piece a = host.Piece(0), b = host.Piece(1);
             Host.Put(a, 100, 450);
@@ -130,7 +122,7 @@ public class BoardTests
     [Fact]
     public void BlowingInATrayMovesTheTraysPiecesOnly()
     {
-        using (Host host = Play("things.img"))
+        using (Host host = Host.Play("things.img"))
         {
             host.Menu("newtray");
             Tray tray = host.Board.m_trays.m_trays[0];
@@ -156,7 +148,7 @@ public class BoardTests
     [Fact]
     public void TheMenuOpensAndClosesAndABoardClickClosesItAndReachesTheBoard()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             UInterface menu = host.m_game.m_uiMenu;
             host.Click(host.m_game.m_uiGame, "menudown");
@@ -180,7 +172,7 @@ public class BoardTests
     [Fact]
     public void ThePictureWindowShowsThePuzzleTitleMovesInsideTheBoardAndCloses()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             UInterface picture = host.Board.m_trays.m_uiPicture;
             Assert.True(picture.m_visible);
@@ -200,7 +192,7 @@ public class BoardTests
     [Fact]
     public void MenuTicksFollowTheGhostThePictureAndThePauseThatStopsTheClock()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             UInterface menu = host.m_game.m_uiMenu;
             UInterface picture = host.Board.m_trays.m_uiPicture;
@@ -237,7 +229,7 @@ public class BoardTests
     [Fact]
     public void TheArrangeButtonsPlaceEveryLoosePiece()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             foreach (string button in new[] { "arrangeframe", "arrangeedge", "arrangeshuffle" })
             {
@@ -256,7 +248,7 @@ public class BoardTests
     [Fact]
     public void AHintPutsAGroupInItsPlaceAndJoinsANeighbour()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             Rectangle area = host.Board.m_area;
             host.Menu("hint");
@@ -279,7 +271,7 @@ public class BoardTests
     [Fact]
     public void TheStatusShowsTimeAndJoinedPiecesAndNewGameStartsAgain()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             UInterface game = host.m_game.m_uiGame;
             Assert.True(host.Join(host.Piece(0), host.Piece(1)));
@@ -300,7 +292,7 @@ public class BoardTests
     [Fact]
     public void LeavingSavesTheBoardAndStartingAgainRestoresPiecesAndGroups()
     {
-        using (Host host = Play("quarters.img"))
+        using (Host host = Host.Play("quarters.img"))
         {
             Assert.True(host.Join(host.Piece(0), host.Piece(1)));
             Host.Put(host.Piece(3), 900, 700);

@@ -13,18 +13,10 @@ using Xunit;
 /// </summary>
 public class FinishTests
 {
-    static Host Play(string _folder)
-    {
-        Host host = new Host();
-        host.Enter();
-        host.Start(_folder);
-        return host;
-    }
-
     [Fact]
     public void FinishingSavesTheTimeForTheUserAndTheWinScreenFollowsThePrompt()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             string user = host.m_game.m_settings.m_lastUser;
             host.Board.m_time = TimeSpan.FromSeconds(37);
@@ -70,7 +62,7 @@ public class FinishTests
     [Fact]
     public void FiveMinutesOfPlayOpenTheBuyPromptAndAClickOnItOpensTheShop()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             host.Board.m_time = TimeSpan.FromSeconds(300);
             host.Tick(1);
@@ -87,7 +79,7 @@ public class FinishTests
     [Fact]
     public void TheExitScreenClosesTheWindowAfterItsTicksAndCloseSavesSettingsAndPuzzle()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             string user = host.m_game.m_settings.m_lastUser;
             Host.Put(host.Piece(0), 123, 456);
@@ -154,7 +146,7 @@ public class FinishTests
     [Fact]
     public void TheGiftUploadsThePictureAndMailsALinkToTheSameName()
     {
-        using (Host host = Play("halves.img"))
+        using (Host host = Host.Play("halves.img"))
         {
             List<string> before = Gifts();
             host.Menu("gift");

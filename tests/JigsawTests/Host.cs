@@ -256,6 +256,17 @@ public class Host : IDisposable
     }
 
     /// <summary>
+    /// Starts the program, confirms the profile screen's name and opens the puzzle.
+    /// </summary>
+    public static Host Play(string _folder)
+    {
+        Host host = new Host();
+        host.Enter();
+        host.Start(_folder);
+        return host;
+    }
+
+    /// <summary>
     /// Clicks the puzzle's thumbnail and lets the pieces fly out.
     /// </summary>
     public void Start(string _folder)
