@@ -1084,6 +1084,7 @@ namespace JigsawPuzzle
 						m_uiGame.m_grayed = false;
 
 						m_uiHelp.Close();
+						return;
 					}
 				}
 			}
@@ -1230,6 +1231,7 @@ namespace JigsawPuzzle
 						{
 							m_uiMenu.m_controlPressed = null;
 							jigsaw.NewGame();
+							jigsaw.m_trays.m_uiPicture.SetControlText("thumbnailpicture1", m_uiGame.GetControlText("puzzletitle"));
 							if(m_settings.GetLastUser().m_thumbnailImage == "On")
 							{
 								jigsaw.ShowPicture();

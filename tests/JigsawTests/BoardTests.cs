@@ -282,6 +282,7 @@ public class BoardTests
 
             host.Menu("newgame");
             host.Tick(25);
+            Assert.Equal(game.GetControlText("puzzletitle"), host.Board.m_trays.m_uiPicture.GetControlText("thumbnailpicture1"));
 
             Assert.Equal(4, host.Pieces.Count);
             Assert.All(host.Pieces, p => Assert.Empty(p.m_linked));

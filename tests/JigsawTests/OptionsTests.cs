@@ -88,6 +88,11 @@ public class OptionsTests
             host.Tick(UInterface.s_uiThreshold);
             Assert.False(help.m_visible);
 
+            host.Menu("help");
+            host.Click(host.m_game.m_uiGame, "info");
+            host.Tick(UInterface.s_uiThreshold);
+            Assert.False(help.m_visible || host.m_game.m_uiPuzzleInfo.m_visible);
+
             host.Click(host.m_game.m_uiGame, "credits");
             Assert.True(credits.m_visible);
             Assert.StartsWith("Cute Jigsaw Puzzle ", credits.GetControlText("programname"));
