@@ -164,6 +164,7 @@ namespace Mahjong
 				return;
 
 			_g.TransformScaleDX(m_sx, m_sy, 1);
+			DrawBackground.DrawPatternBackground(_g, ref m_textureManager, m_area, "pattern_img", false);
 
 			Vector3		tr = new Vector3(0, 0, 0);
 			Vector3		tr1 = new Vector3(0, 0, 0);
@@ -294,7 +295,7 @@ namespace Mahjong
 		/// Fills the bag of faces GenerateLevel deals from, one face per pair of slots. The arguments
 		/// are the sizes of the tile set's three suits in face order (MahjongInterface passes 8, 8
 		/// and 5: faces 1-8, 9-16 and 17-21, or as many as the set holds); those faces are taken in
-		/// turn, so each comes up as evenly as the layout allows, and the bag is then mixed.
+		/// turn, so each comes up as evenly as the layout allows; each deal mixes the bag anew.
 		/// </summary>
 		public void Shuffle(int _suit1, int _suit2, int _suit3)
 		{
@@ -305,6 +306,16 @@ namespace Mahjong
 			{
 				m_deal.Add(i % faces);
 			}
+		}
+
+		/// <summary>
+		/// Mixes the bag, then deals it on the layout in reverse: starting from an empty board, each
+		/// pair is put on two slots that would both be free there, so taking the pairs off in the
+		/// opposite order always clears the board. m_generated keeps the pair's number for hints and
+		/// autosolve. A try that gets stuck starts again.
+		/// </summary>
+		public void GenerateLevel(int _level)
+		{
 			for (int i=m_deal.Count-1; i>0; i--)
 			{
 				int j		= m_random.Next(i+1);
@@ -313,16 +324,7 @@ namespace Mahjong
 				m_deal[i]	= m_deal[j];
 				m_deal[j]	= face;
 			}
-		}
 
-		/// <summary>
-		/// Deals the bag on the layout in reverse: starting from an empty board, each pair is put on
-		/// two slots that would both be free there, so taking the pairs off in the opposite order
-		/// always clears the board. m_generated keeps the pair's number for hints and autosolve. A
-		/// try that gets stuck starts again.
-		/// </summary>
-		public void GenerateLevel(int _level)
-		{
 			for (int attempt=0; attempt<100; attempt++)
 			{
 				if (TryToDeal())
@@ -629,18 +631,15 @@ namespace Mahjong
 
 		public void Deactivate()
 		{
-			SaveAs(Path.ChangeExtension(m_gameFile, ".dat"));
+			SaveAs(m_scores.m_fileName);
 		}
 
 		/// <summary>
-		/// A board is never restored (every Load is followed by a new deal), so the layout's scores
-		/// are all that is kept.
+		/// A board is never restored (every Load is followed by a new deal), so the scores are all
+		/// that is kept: the table of the layout last played or last shown from the browser.
 		/// </summary>
 		public void SaveAs(string _saveFileName)
 		{
-			if (m_gameFile == null)
-				return;
-
 			m_scores.Save(m_tempPath, _saveFileName);
 		}
 

@@ -665,6 +665,7 @@ namespace Mahjong
                     {
                         case "deletescores":
                             mahjong.m_scores.Clear();
+                            mahjong.m_scores.Save("", mahjong.m_scores.m_fileName);
                             m_uiHallOfFame.InitScores(mahjong.m_scores);
                             m_uiHallOfFame.m_controlPressed = null;
                             return;
@@ -839,6 +840,7 @@ namespace Mahjong
                             // extension changed to .dat: the layout's table beside its .lay file.
                             string _score = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + m_uiImageManager.GetControlText("title" + (i + 1)) + Path.DirectorySeparatorChar + m_uiTitles[i].GetControlText("puzzlebutton" + (j + 1));
                             Scores _scores = new Scores("", Path.ChangeExtension(_score, ".dat")); 
+                            mahjong.m_scores = _scores;
                             m_uiHallOfFame.InitScores(_scores);
                             m_uiHallOfFame.Show();
                             m_uiTitles[i].m_controlPressed = null;
@@ -857,6 +859,7 @@ namespace Mahjong
                             // the shuffled tiles.
                             mahjong.Shuffle(8, 8, 5);
                             mahjong.GenerateLevel(0);
+                            m_textureManager.ChangeBackground(m_device, m_settings.GetLastUser().m_colorSelected, "pattern" + (m_settings.GetLastUser().m_patternSelected + 1) + "select1");
                             m_uiImageManager.Close();
                             m_uiImageManagerBack.Close();
                             m_uiTitles[i].Close();
@@ -887,6 +890,7 @@ namespace Mahjong
                             // Once m_uiUserName is set to null the login screen is gone for good,
                             // and every later use of it is null-checked.
                             m_settings.m_lastUser = m_uiUserName.GetControlText("users" + (index + 1));
+                            m_settings.AddUser(m_settings.m_lastUser);
                             
                             m_uiUserName.Close();
                             m_uiUserName.m_controlPressed = null;

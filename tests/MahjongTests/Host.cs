@@ -130,6 +130,14 @@ public class Host : IDisposable
         File.Copy(Path.Combine(s_title, "pyramid.thb"), Path.Combine(s_title, "row.thb"));
     }
 
+    /// <summary>
+    /// Profiles "user", then "alice" with the given colour and pattern: alice was the last user.
+    /// </summary>
+    public static void AddUsers(int _colour, int _pattern)
+    {
+        File.WriteAllText(Path.Combine(s_data, "settings.txt"), "On On On On On Easy - - 0 0 0 0 50 50 user\nOn On On On On Easy - - 0 " + _colour + " " + _pattern + " 0 50 50 alice\n");
+    }
+
     public void Dispose()
     {
         m_form.Close();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DXGameBase;
@@ -84,22 +85,87 @@ public class ScreenTests
     }
 
     [Fact]
-    public void LayoutHallOfFameReadsItsDat()
+    public void PickedProfileIsPrefilledAtTheNextStart()
+    {
+        using (Host h = new Host(delegate { Host.AddUsers(0, 0); }))
+        {
+            Assert.Equal("alice", h.m_game.m_uiUserName.GetControlText("username1"));
+            Assert.Equal("user", h.m_game.m_uiUserName.GetControlText("users1"));
+            h.Click(h.m_game.m_uiUserName, "users1");
+            h.m_game.Close();
+
+            Assert.Equal("user", new Settings(Host.s_data + Path.DirectorySeparatorChar, "settings.txt").m_lastUser);
+        }
+    }
+
+    [Fact]
+    public void BrowserHallOfFameReadsItsDatAndClearEmptiesOnlyThatFile()
     {
         using (Host h = new Host(delegate
         {
-            File.WriteAllText(Path.Combine(Host.s_title, "towers.dat"), "0 42 Tess\n");
+            File.WriteAllText(Path.Combine(Host.s_title, "towers.dat"), "0 69 alice\n");
+            File.WriteAllText(Path.Combine(Host.s_title, "pyramid.dat"), "0 104 Tess\n");
         }))
         {
-            h.Click(h.m_game.m_uiUserName, "ok_username");
-            ControlText button = h.m_game.m_uiTitles[0].m_controls.First(c => c.m_text == "towers.thb");
+            h.Start("alice", "towers.thb");
+            h.Click(h.m_game.m_uiGame, "exitmenu");
+            h.Tick(UInterface.s_uiThreshold);
+            ControlText button = h.m_game.m_uiTitles[0].m_controls.First(c => c.m_text == "pyramid.thb");
+            string fame = button.m_controlID.Replace("puzzlebutton", "halloffame");
 
-            h.Click(h.m_game.m_uiTitles[0], button.m_controlID.Replace("puzzlebutton", "halloffame"));
-
+            h.Click(h.m_game.m_uiTitles[0], fame);
             Assert.True(h.m_game.m_uiHallOfFame.m_visible);
             Assert.Equal("Tess", h.m_game.m_uiHallOfFame.GetControlText("name1").Trim());
-            Assert.Equal("42", h.m_game.m_uiHallOfFame.GetControlText("score1"));
+            Assert.Equal("104", h.m_game.m_uiHallOfFame.GetControlText("score1"));
+            h.Click(h.m_game.m_uiHallOfFame, "deletescores");
+            h.Click(h.m_game.m_uiHallOfFame, "ok_score");
+            h.Tick(UInterface.s_uiThreshold);
+            h.Click(h.m_game.m_uiTitles[0], fame);
+            Assert.Equal("", h.m_game.m_uiHallOfFame.GetControlText("name1").Trim());
+            h.m_game.Close();
+
+            Assert.Equal("0 69 alice", File.ReadAllLines(Path.Combine(Host.s_title, "towers.dat"))[0].Trim());
+            Assert.DoesNotContain("Tess", File.ReadAllText(Path.Combine(Host.s_title, "pyramid.dat")));
         }
+    }
+
+    [Fact]
+    public void SavedBackgroundIsBuiltAtStartAndAChosenOneShowsUnderTheTiles()
+    {
+        using (Host h = new Host(delegate { Host.AddUsers(3, 2); }))
+        {
+            h.Click(h.m_game.m_uiUserName, "ok_username");
+            ControlText button = h.m_game.m_uiTitles[0].m_controls.First(c => c.m_text == "pyramid.thb");
+            System.Drawing.Rectangle r = h.m_game.m_uiTitles[0].GetControlPos(button.m_controlID);
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+            h.m_game.MouseDown(h.m_form, e);
+            h.m_game.MouseUp(h.m_form, e);
+            object textures = typeof(TextureManager).GetField("m_textures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h.m_game.m_textureManager);
+            Assert.True(((System.Collections.IDictionary)textures).Contains("pattern_img"));
+            h.Tick(UInterface.s_uiThreshold);
+            System.Drawing.Color saved = Pixel(h);
+
+            h.Click(h.m_game.m_uiGame, "gameoptions");
+            h.Click(h.m_game.m_uiOptions, "colorselect1");
+            h.Click(h.m_game.m_uiOptions, "exitoptions");
+            h.Tick(UInterface.s_uiThreshold);
+            Assert.NotEqual(saved, Pixel(h));
+            h.Click(h.m_game.m_uiGame, "gameoptions");
+            h.Click(h.m_game.m_uiOptions, "colorselect4");
+            h.Click(h.m_game.m_uiOptions, "exitoptions");
+            h.Tick(UInterface.s_uiThreshold);
+            Assert.Equal(saved, Pixel(h));
+        }
+    }
+
+    /// <summary>
+    /// The frame's colour at the board area's top left corner, where no tile lies.
+    /// </summary>
+    static System.Drawing.Color Pixel(Host _h)
+    {
+        object device = typeof(MahjongInterface).GetField("m_device", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_h.m_game);
+        System.Drawing.Bitmap frame = (System.Drawing.Bitmap)device.GetType().GetField("m_backBuffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
+        return frame.GetPixel(_h.Board.m_area.X + 4, _h.Board.m_area.Y + 4);
     }
 }
 
@@ -126,6 +192,19 @@ public class GameTests
                 Assert.DoesNotContain(pair[0], board.m_pieces);
             }
             Assert.True(h.m_game.m_uiWin.m_visible);
+        }
+    }
+
+    [Fact]
+    public void NewGameMixesTheFacesAgain()
+    {
+        using (Host h = new Host())
+        {
+            h.Start("ann", "pyramid.thb");
+            string first = string.Join(" ", h.Board.m_pieces.OrderBy(p => p.m_generated).Select(p => p.m_id));
+            h.Click(h.m_game.m_uiGame, "newgame");
+
+            Assert.NotEqual(first, string.Join(" ", h.Board.m_pieces.OrderBy(p => p.m_generated).Select(p => p.m_id)));
         }
     }
 
