@@ -1482,16 +1482,17 @@ namespace Mahjong
                                 List<Extras> _controlListCompleted = new List<Extras>();
                                 _controlListCompleted.Add(new Extras("image", "completed", new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
                                 _controlListCompleted.Add(new Extras("image", "completed", new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed", "completed", new Rectangle(r.X + _state.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed" + (index + _index + 1), "completed", new Rectangle(r.X + _state.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
                             }
                             if (_scores.UserHasBestScore(m_settings.m_lastUser))
                             {
                                 List<Extras> _controlListBestTime = new List<Extras>();
                                 _controlListBestTime.Add(new Extras("image", "besttime", new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
                                 _controlListBestTime.Add(new Extras("image", "besttime", new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime", "besttime", new Rectangle(r.X + _state.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + _state.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
                             }
 
+                            _state.Dispose();
                             r.X += 250;
                             index++;
                         }
@@ -1582,6 +1583,7 @@ namespace Mahjong
                                 _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + _state.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
                             }
                             
+                            _state.Dispose();
                             r.X += 250;
                             index++;
                         }
@@ -1622,7 +1624,7 @@ namespace Mahjong
                 }
                 if (_title != null)
                 {
-                    _curIndex = LoadDecorations(m_uiTitles[j], _title, _curIndex);
+                    _curIndex += LoadDecorations(m_uiTitles[j], _title, _curIndex);
                 }
             }
         }

@@ -85,13 +85,20 @@ public class ScreenTests
     }
 
     [Fact]
-    public void PickedProfileIsPrefilledAtTheNextStart()
+    public void PickedProfileIsPrefilledAtTheNextStartAndShowsOnlyItsOwnBadges()
     {
-        using (Host h = new Host(delegate { Host.AddUsers(0, 0); }))
+        using (Host h = new Host(delegate
+        {
+            Host.AddUsers(0, 0);
+            File.WriteAllText(Path.Combine(Host.s_title, "towers.dat"), "0 69 alice\n");
+        }))
         {
             Assert.Equal("alice", h.m_game.m_uiUserName.GetControlText("username1"));
             Assert.Equal("user", h.m_game.m_uiUserName.GetControlText("users1"));
+            Assert.Contains(h.m_game.m_uiTitles[0].m_controls, c => c.m_text == "besttime");
             h.Click(h.m_game.m_uiUserName, "users1");
+            // The badges built at the start were the last user's: the picked one has none.
+            Assert.DoesNotContain(h.m_game.m_uiTitles[0].m_controls, c => c.m_text == "completed" || c.m_text == "besttime");
             h.m_game.Close();
 
             Assert.Equal("user", new Settings(Host.s_data + Path.DirectorySeparatorChar, "settings.txt").m_lastUser);
