@@ -235,7 +235,7 @@ namespace JigsawPuzzle
             
         }
 
-        internal static void Unlink(List<Piece> _pieces)
+        internal static void Unlink(ref List<Piece> _pieces)
         {
 			List<Piece> unlinkedpieces = new List<Piece>();
 			for (int i = 0; i < _pieces.Count; i++)
@@ -255,6 +255,8 @@ namespace JigsawPuzzle
 				p.m_linked.Clear();
 			}
  
+			// The caller's list is replaced by one holding every piece on its own, which is why
+			// the list is passed by ref.
 			_pieces = unlinkedpieces;
 
         }

@@ -184,6 +184,12 @@ namespace JigsawPuzzle
 				List<string>	_strlist = new List<string>();
 				Random _rand = new Random();
 
+				// The distinct names are counted, so a duplicate is redrawn only while one is left.
+				List<string>	_names = new List<string>();
+				foreach (Piece p in m_pieces)
+					if (!_names.Contains(p.m_name))
+						_names.Add(p.m_name);
+
 				// Up to ten distinct, non-empty names are drawn for the player to find. A
 				// duplicate is redrawn, but an empty name just loses that draw.
 				for (int i=0; i<10; i++)
@@ -195,7 +201,7 @@ namespace JigsawPuzzle
 					{
 						_strlist.Add(m_pieces[_r].m_name);
 					}
-					else if (_strlist.Contains(m_pieces[_r].m_name))
+					else if (_strlist.Contains(m_pieces[_r].m_name) && _strlist.Count < _names.Count)
 					{
 						while (_strlist.Contains(m_pieces[_r].m_name))
 							_r = (int) (_rand.NextDouble() * m_pieces.Count) % m_pieces.Count;
@@ -1571,12 +1577,17 @@ namespace JigsawPuzzle
 			if (m_findObjectMode)
 			{
 			        List<string>	_strlist = new List<string>();
+				List<string>	_names = new List<string>();
 
-				for (int i=0; i<10; i++)
+				foreach (Piece p in pieces)
+					if (!_names.Contains(p.m_name))
+						_names.Add(p.m_name);
+
+				// Ten draws, or one per distinct name if the pieces have fewer.
+				for (int i=0; i<10 && i<_names.Count; i++)
 				{
 					int _r = (int) (r.NextDouble() * pieces.Count) % pieces.Count;
-					// Draws until the name is new. This never ends if the pieces have fewer than
-					// ten distinct names.
+					// Draws until the name is new.
 					while (_strlist.Contains(pieces[_r].m_name))
 					{
 						_r = (int) (r.NextDouble() * pieces.Count) % pieces.Count;
@@ -1867,7 +1878,7 @@ namespace JigsawPuzzle
 											p.m_onscreen.Y + " " +
 											p.m_onscreen.Width + " " +
 											p.m_onscreen.Height + " " +
-											p.m_scale + " " + 
+											p.m_scale.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + 
 											p.m_degrees + " " +
 											p.m_zorder + "  " +
 											_links);
@@ -2039,7 +2050,8 @@ namespace JigsawPuzzle
 				if (str != "")
 					_lst.Add(m_path + str);
 			}
-			if (!m_findObjectMode)
+			// As in Load, a puzzle with no cutout has its own .cut and .pos, named as the image.
+			if (!m_findObjectMode && m_cutout != null)
 			{
 				_lst.Add(m_path + m_cutout.m_cutoutFile);
 				_lst.Add(m_path + Path.ChangeExtension(m_cutout.m_cutoutFile, ".pos"));

@@ -2538,11 +2538,12 @@ namespace JigsawPuzzle
 
 							int pointsOffset = 0;
 							// The number shown on each thumbnail is the line count of the cutout's
-							// .pos file. It stays 0 if that file cannot be read.
-							String cutFile = Path.ChangeExtension(s_projectPath + m_cutoutsManager.GetCutout(thbInf.m_shape).m_cutoutFile, "pos");
-
+							// .pos file. It stays 0 if that file cannot be read or the puzzle has no
+							// known shape.
 							try
 							{
+								String cutFile = Path.ChangeExtension(s_projectPath + m_cutoutsManager.GetCutout(thbInf.m_shape).m_cutoutFile, "pos");
+
 								String[] cutLines = File.ReadAllLines(cutFile);
 
 								pointsOffset = cutLines.Length;

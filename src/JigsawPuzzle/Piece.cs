@@ -144,9 +144,9 @@ namespace JigsawPuzzle
             m_onscreen.Y = int.Parse(_s[i++]);
             m_onscreen.Width = int.Parse(_s[i++]);
             m_onscreen.Height = int.Parse(_s[i++]);
-            // The scale is parsed with the current culture, as Save writes it, so a file may not
-            // load under a culture with a different decimal separator.
-            m_scale = float.Parse(_s[i++]);
+            // The scale is written with a decimal point whatever the culture, as a comma would
+            // split the line, and is read back the same way.
+            m_scale = float.Parse(_s[i++], System.Globalization.CultureInfo.InvariantCulture);
             m_degrees = int.Parse(_s[i++]);
             m_zorder = int.Parse(_s[i++]);
 
@@ -162,7 +162,7 @@ namespace JigsawPuzzle
             s += " " + m_onscreen.Width;
             s += " " + m_onscreen.Height;
 
-            s += " " + m_scale;
+            s += " " + m_scale.ToString(System.Globalization.CultureInfo.InvariantCulture);
             s += " "+m_degrees;
             s += " " + m_zorder;
              

@@ -13,10 +13,15 @@ using Xunit;
 /// </summary>
 public class DebugTests
 {
-    static Host Debug()
+    /// <summary>
+    /// The program in debug mode, past the profile screen; _setUp may change the data first.
+    /// </summary>
+    static Host Debug(Action _setUp = null)
     {
         Host.Prepare();
         Directory.CreateDirectory(Path.Combine(Host.s_run, "C:\\Work.svn"));
+        if (_setUp != null)
+            _setUp();
         Host host = new Host(true);
         host.Enter();
         return host;
@@ -34,10 +39,16 @@ public class DebugTests
         }
     }
 
+    static string ThingsFile(string _ext)
+    {
+        return Path.Combine(Host.s_run, "JigsawFiles", "Titles", "Hidden", "things.img", "things" + _ext);
+    }
+
     [Fact]
     public void HiddenObjectModeListsThePosNamesFindsThemAndEndsOnTheTitlesLastLevel()
     {
-        using (Host host = Debug())
+        // the twelve pieces carry four names, three each: each of the four is listed once
+        using (Host host = Debug(() => File.WriteAllLines(ThingsFile(".pos"), File.ReadAllLines(ThingsFile(".pos")).Select((l, i) => l.Substring(0, l.IndexOf("name=") + 5) + new[] { "apple", "ball", "cat", "duck" }[i % 4]))))
         {
             host.Key(Keys.F6);
             host.Start("things.img");
@@ -46,7 +57,7 @@ public class DebugTests
             string[] names = File.ReadAllLines(pos).Select(l => l.Substring(l.IndexOf("name=") + 5)).ToArray();
             ObjectsList list = Host.Get<ObjectsList>(host.Board, "m_objectsList");
             UInterface shown = Host.Get<UInterface>(host.Board, "m_uiHiddenObjects");
-            Assert.InRange(list.m_objects.Count, 1, 10);
+            Assert.Equal(4, list.m_objects.Count);
             Assert.Equal(list.m_objects.Count, list.m_objects.Distinct().Count());
             for (int i = 0; i < list.m_objects.Count; i++)
             {
@@ -84,26 +95,42 @@ public class DebugTests
         }
     }
 
+    /// <summary>
+    /// F7, then the gift file's header: file count, byte total, then a name and a length for each file.
+    /// </summary>
+    static string[] Gift(Host _host)
+    {
+        _host.Key(Keys.F7);
+        byte[] gift = File.ReadAllBytes(Path.Combine(Host.s_desktop, "CuteJigsawPuzzleGift.exe"));
+        byte[] stub = File.ReadAllBytes(Path.Combine("JigsawFiles", "GiftBase.exe"));
+        Assert.Equal(stub, gift.Take(stub.Length));
+
+        int length = BitConverter.ToInt32(gift, gift.Length - 4);
+        string[] header = Encoding.ASCII.GetString(gift, gift.Length - 4 - length, length).Split('\n');
+        int files = int.Parse(header[0]), total = int.Parse(header[1]);
+        Assert.Equal(gift.Length - 4 - length, stub.Length + total);
+        Assert.Equal(2 * files + 3, header.Length);
+        Assert.Equal("GiftBase.exe", header[2]);
+        return header;
+    }
+
     [Fact]
     public void F7WritesTheGiftFileToTheDesktop()
     {
-        using (Host host = Debug())
+        // things.inf names no shape: that puzzle is cut by its own things.cut and things.pos
+        using (Host host = Debug(() => File.WriteAllLines(ThingsFile(".inf"), File.ReadAllLines(ThingsFile(".inf")).Where(l => !l.StartsWith("shape")))))
         {
             Directory.CreateDirectory(Host.s_desktop);
             host.Start("halves.img");
-            host.Key(Keys.F7);
+            Assert.Contains("halves.orig", Gift(host));
 
-            byte[] gift = File.ReadAllBytes(Path.Combine(Host.s_desktop, "CuteJigsawPuzzleGift.exe"));
-            byte[] stub = File.ReadAllBytes(Path.Combine("JigsawFiles", "GiftBase.exe"));
-            Assert.Equal(stub, gift.Take(stub.Length));
-
-            int length = BitConverter.ToInt32(gift, gift.Length - 4);
-            string[] header = Encoding.ASCII.GetString(gift, gift.Length - 4 - length, length).Split('\n');
-            int files = int.Parse(header[0]), total = int.Parse(header[1]);
-            Assert.Equal(gift.Length - 4 - length, stub.Length + total);
-            Assert.Equal(2 * files + 3, header.Length);
-            Assert.Equal("GiftBase.exe", header[2]);
-            Assert.Contains("halves.orig", header);
+            host.Menu("exitmenu");
+            host.Tick(UInterface.s_uiThreshold);
+            host.Start("things.img");
+            Assert.Null(host.Board.m_cutout);
+            string[] header = Gift(host);
+            Assert.Contains("things.cut", header);
+            Assert.Contains("things.pos", header);
         }
     }
 
