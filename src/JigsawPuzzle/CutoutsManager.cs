@@ -25,9 +25,9 @@ namespace JigsawPuzzle
             {
                 string trimmed = line.Trim();
 
-                // Split() with no arguments splits on any whitespace, so a description cannot
-                // itself contain spaces.
-                string[] parts = trimmed.Split();
+                // The fields are split on any run of whitespace, so a description cannot itself
+                // contain spaces.
+                string[] parts = trimmed.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
                 if ((trimmed.Length >= 1) && (trimmed.Substring(0, 1) != "#"))
                 {

@@ -1199,26 +1199,23 @@ namespace JigsawPuzzle
 
 			TryToPickPieceAt(0, 0, ref _pieces, ref _selectedPieces, true, _rubber, false);
 
-			for (int i=0; i<_selectedPieces.Count; i++)
+			for (int j=0; j<m_rubberOrder.Count; j++)
 			{
-				Piece p = _selectedPieces[i];
-
 				// Both lists are rebuilt in the order stored in m_rubberOrder, which is the list
-				// order when the band started, so z-order survives the box selection. Inserting at
-				// 0 reverses the selected pieces' order.
-				for (int j=0; j<m_rubberOrder.Count; j++)
+				// order when the band started, so z-order survives the box selection.
+				for (int i=0; i<_selectedPieces.Count; i++)
 				{
+					Piece p = _selectedPieces[i];
 					if (m_rubberOrder[j] == p.m_originalCount)
-						selected.Insert(0, p);
+						selected.Add(p);
 				}
 			}
 
-			for (int i=0; i<_pieces.Count; i++)
+			for (int j=0; j<m_rubberOrder.Count; j++)
 			{
-				Piece p = _pieces[i];
-
-				for (int j=0; j<m_rubberOrder.Count; j++)
+				for (int i=0; i<_pieces.Count; i++)
 				{
+					Piece p = _pieces[i];
 					if (m_rubberOrder[j] == p.m_originalCount)
 						unselected.Add(p);
 				}
@@ -1651,6 +1648,8 @@ namespace JigsawPuzzle
 			string[] _blocks;
 			int _count = 0;
 
+			m_puzzleSize = new Rectangle(0,0,1,1);
+
 		    try 
 			{
 				_blocks = File.ReadAllLines(m_path + m_positionsFileName);
@@ -1662,9 +1661,9 @@ namespace JigsawPuzzle
 					Piece p = new Piece();
 					p.m_orig			= new Rectangle(int.Parse(_commands[0]), int.Parse(_commands[1]), int.Parse(_commands[2]), int.Parse(_commands[3]));
 
-					// m_puzzleSize starts at 1×1 and only grows. Its size is the largest right and
-					// bottom edge of the solved layout, and it is used to centre the intro and
-					// autosolve positions.
+					// m_puzzleSize starts at 1×1 for each puzzle and only grows. Its size is the
+					// largest right and bottom edge of the solved layout, and it is used to centre
+					// the intro and autosolve positions.
 					if (m_puzzleSize.Width + 0 < p.m_orig.Width + p.m_orig.X)
 						m_puzzleSize.Width = p.m_orig.Width + p.m_orig.X;
 					if (m_puzzleSize.Height+ 0 < p.m_orig.Height + p.m_orig.Y)
@@ -2033,7 +2032,7 @@ namespace JigsawPuzzle
 		public void Pause()
 		{
 			m_paused = !m_paused;
-			m_trays.m_uiPicture.m_grayed = true;
+			m_trays.m_uiPicture.m_grayed = m_paused;
 		}
 
 		public void SaveGift()
@@ -2149,6 +2148,7 @@ namespace JigsawPuzzle
 			}
 			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -2323,7 +2323,7 @@ namespace JigsawPuzzle
 					// piece in its solved place. The following Timer ticks move them back out.
 					m_entryListTarget.Add(new Position(pc.m_onscreen.X, pc.m_onscreen.Y, 0));
 
-					pc.m_onscreen = pc.m_compact;
+					pc.m_onscreen = pc.m_orig;
 					pc.m_onscreen.X += x0;
 					pc.m_onscreen.Y += y0;
 				}
@@ -2363,6 +2363,11 @@ namespace JigsawPuzzle
 				RectangleF y1 = path1.GetBounds(m1);
 				RectangleF w1 = path1.GetBounds(m1);
 				RectangleF h1 = path1.GetBounds(m1);
+
+				path0.Dispose();
+				m0.Dispose();
+				path1.Dispose();
+				m1.Dispose();
 			}
 		}
 
@@ -2399,6 +2404,11 @@ namespace JigsawPuzzle
 				RectangleF y1 = path1.GetBounds(m1);
 				RectangleF w1 = path1.GetBounds(m1);
 				RectangleF h1 = path1.GetBounds(m1);
+
+				path0.Dispose();
+				m0.Dispose();
+				path1.Dispose();
+				m1.Dispose();
 			}
 		}
 

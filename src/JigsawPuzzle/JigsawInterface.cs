@@ -1154,7 +1154,7 @@ namespace JigsawPuzzle
 						}
 					}
 
-					m_uiHallOfFame.m_controlPressed = null;
+					m_uiWin.m_controlPressed = null;
 				}
 
 				{
@@ -2367,7 +2367,7 @@ namespace JigsawPuzzle
 					txtDeleteExtras.Add(new Extras("image", "profiledelete2" + (i+1), new Rectangle(0, 0, 64, 64), "profiledelete2", "thick2", "lightgray"));
 					txtDeleteExtras.Add(new Extras("text", "usersdelete" + (i+1), new Rectangle(0, 0, 64, 64), user.m_userName, "thick2", "lightgray"));
 
-					_ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "usersdelete" + (i+1), m_textsManager.GetText("ID_DELETEPROFILE") + " " + user.m_userName, new Rectangle(840, 440 + (i * 90) + 8, 64, 64), "gradient2", "lightgray", false, txtDeleteExtras));
+					_ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "usersdelete" + (i+1), m_textsManager.GetText("ID_DELETEPROFILE") + " " + user.m_userName, new Rectangle(840, 440 + (i * 80) + 8, 64, 64), "gradient2", "lightgray", false, txtDeleteExtras));
 				}
 
 				i++;
@@ -2857,7 +2857,7 @@ namespace JigsawPuzzle
 				string title = m_uiImageManager.GetControlText("title" + (i + 1));
 
 				if(title != null)
-					index = LoadDecorations(m_uiTitles[i], title, index);
+					index += LoadDecorations(m_uiTitles[i], title, index);
 			}
 		}
 

@@ -140,6 +140,7 @@ namespace JigsawPuzzle
 
     public Tray(string _name, Rectangle _r, ref TextureManager _textureManager, ref FontManager _fontManager, ref ColourManager _colourManager, TextsManager _textsManager, string _path, float _sx, float _sy)
     {
+      m_name = _name;
       m_onscreen = _r;
       m_textureManager = _textureManager;
       m_fontManager = _fontManager;

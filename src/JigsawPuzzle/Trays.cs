@@ -115,8 +115,8 @@ namespace JigsawPuzzle
 			{
 				Tray tray = m_trays[c];
 				tray.Timer();
-				// Only the first closing tray is handled per tick: its pieces go back to the board
-				// and the loop returns, since removing it would shift the indices still to visit.
+				// A closing tray's pieces go back to the board. When it is removed the loop
+				// returns, since removing it would shift the indices still to visit.
 				if ( tray.m_uiTrayInterface.m_closing )
 				{
 					GameJigsaw.s_playPuzzle.AddPiecesFromTray( tray.m_pieces);
@@ -124,8 +124,10 @@ namespace JigsawPuzzle
 					// The tray stays in the list while its closing animation runs and is removed
 					// only when the end count reaches 1 or less.
 					if ( tray.m_uiTrayInterface.m_uiEndCount <= 1 )
+					{
 						m_trays.Remove( tray );
-					return;
+						return;
+					}
 				}
 			}
 		}
