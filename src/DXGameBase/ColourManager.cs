@@ -29,9 +29,8 @@ namespace DXGameBase
                 // integers from 0 to 255, or parsing throws.
                 if ((trimmed.Length >= 1) && (trimmed.Substring(0, 1) != "#"))
                 {
-                    // The fields are read in r g b a order but passed to FromArgb(r, g, b, a),
-                    // which treats its first argument as alpha. A line "red 255 0 0 255" therefore
-                    // becomes alpha 255, red 0, green 0, blue 255.
+                    // The fields are read in r g b a order; FromArgb takes alpha first. A line
+                    // "red 255 0 0 255" therefore gives opaque red.
                     int r = int.Parse(parts[1]);
                     int g = int.Parse(parts[2]);
                     int b = int.Parse(parts[3]);
@@ -39,7 +38,7 @@ namespace DXGameBase
 
                     // A name that repeats in any letter case throws, because the key is lowercased
                     // before it is added.
-                    m_colours.Add(parts[0].ToLower(), Color.FromArgb(r, g, b, a));
+                    m_colours.Add(parts[0].ToLower(), Color.FromArgb(a, r, g, b));
                 }
             }
         }

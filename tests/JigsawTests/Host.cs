@@ -162,6 +162,11 @@ public class Host : IDisposable
         return (T)_o.GetType().GetField(_field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(_o);
     }
 
+    /// <summary>
+    /// The last frame drawn, in client pixels.
+    /// </summary>
+    public Bitmap Frame { get { return Get<Bitmap>(Get<object>(m_form, "m_device"), "m_backBuffer"); } }
+
     public void Tick(int _count)
     {
         for (int i = 0; i < _count && !m_form.IsDisposed; i++)

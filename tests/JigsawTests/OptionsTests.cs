@@ -51,6 +51,12 @@ public class OptionsTests
         {
             UInterface options = host.m_game.m_uiOptions;
             host.Menu("gameoptions");
+            // The title is drawn in colours.txt's blue, a line "name r g b a".
+            int[] blue = File.ReadAllLines(Path.Combine("JigsawFiles", "colours.txt")).First(l => l.StartsWith("blue ")).Split(' ').Skip(1).Select(int.Parse).ToArray();
+            Rectangle title = options.GetControlPos("optionstitle");
+            Bitmap frame = host.Frame;
+            Assert.Contains(Color.FromArgb(blue[3], blue[0], blue[1], blue[2]), Enumerable.Range(title.X, title.Width).SelectMany(x => Enumerable.Range(title.Y, title.Height).Select(y => frame.GetPixel(x, y))));
+
             Rectangle slider = options.GetControlPos("slider1");
             host.Down(slider.X + slider.Width * 3 / 4, slider.Y + slider.Height / 2);
             host.Up(slider.X + slider.Width * 3 / 4, slider.Y + slider.Height / 2);
