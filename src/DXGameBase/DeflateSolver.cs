@@ -727,6 +727,7 @@ namespace DXGameBase
         public void Timer()
         {
             bool tooltipFound = false;
+            bool tooltipShown = false;
             if (m_visible)
                 m_counter++;
             for (int i = 0; i < m_controls.Count; i++)
@@ -735,12 +736,11 @@ namespace DXGameBase
                 c.Timer();
 
                 // A tooltip shows once its hover timer passes 40 ticks. The first such control in
-                // list order wins.
-                if (c.m_hovered && c.m_tooltip > 40)
+                // list order wins; the controls after it still get their Timer.
+                if (c.m_hovered && c.m_tooltip > 40 && !tooltipShown)
                 {
                     m_hoveredText = c.m_tooltipText;
-                    tooltipFound = true;
-                    break;
+                    tooltipFound = tooltipShown = true;
                 }
                 else
                     if (c.m_hovered)

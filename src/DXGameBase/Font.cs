@@ -227,8 +227,7 @@ namespace DXGameBase
         }
 
         /// <summary>
-        /// Only lines ended by a wrap count toward the widest line, so the final line's width is
-        /// never measured.
+        /// The width of the widest line, the final one included.
         /// </summary>
         public int GetTextMultilineWidth(string _text, int _x, int _y, int _dx, int _dy)
         {
@@ -264,6 +263,8 @@ namespace DXGameBase
                     }
                 }
             }
+            if (left - _x > maxWidth)
+                maxWidth = left - _x;
             return maxWidth;
         }
 

@@ -100,7 +100,8 @@ namespace DXGameBase
 						// Guards against dividing by zero on the first fade frame, when the end
 						// count still equals the threshold.
 						m_c = (UInt32)( ( 255 / ( m_var > 0 ? m_var : 1 ) ) * 3 );
-						m_zoom = 0f;
+						// The bubble fades at its full size; the text is not drawn while it fades.
+						m_zoom = 1f;
 						if ( m_c > 255 ) 
 						m_c = 255;
 						m_withoutAlpha =  Color.FromArgb ( (int)m_c, (int)m_c, (int)m_c, (int)m_c );
@@ -219,7 +220,7 @@ namespace DXGameBase
 				// Text appears only after the grow-in completes (zoom 1). It is hidden during both
 				// grow and fade.
 				if ( m_count < 300 )
-					if ( m_zoom >= 1f )
+					if ( m_zoom >= 1f && s_foundTooltip )
 				{
 					if ( m_top )
 					s_fontManager.GetFont ( "thick3" ).DrawTextMultiline ( s_tooltipString, _g, (int)( m_pos.X - 24  - (int)( m_limit / 2 ) ), (int)( m_pos.Y + 84 ), m_len + 1, 60 + m_height, Color.Blue );

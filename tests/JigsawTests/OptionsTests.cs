@@ -166,6 +166,19 @@ public class OptionsTests
             TextsManager texts = host.m_game.m_textsManager;
             Assert.True(Tooltip.s_foundTooltip);
             Assert.Equal(texts.GetText("ID_CLICKVIEW") + " " + browser.GetControlText("title1") + " " + texts.GetText("ID_PUZZLE"), Tooltip.s_tooltipString);
+
+            // Wrapped at 300 px, this one's last line is its widest: the bubble is as wide as that
+            // line and covers the page well right of the pointer.
+            string n;
+            UInterface page = host.Page("quarters.img", out n);
+            host.Tick(UInterface.s_uiThreshold);
+            Rectangle button = page.GetControlPos("halloffame" + n);
+            Point at = new Point(button.X + button.Width / 2, button.Y + button.Height / 2);
+            Color before = host.Frame.GetPixel(at.X + 290, at.Y - 100);
+            host.Move(at.X, at.Y);
+            host.Tick(200);
+            Assert.Equal(texts.GetText("ID_CLICKSTART") + " quarters " + texts.GetText("ID_PUZZLEHALLOFFAME"), Tooltip.s_tooltipString);
+            Assert.NotEqual(before, host.Frame.GetPixel(at.X + 290, at.Y - 100));
         }
     }
 
