@@ -55,8 +55,8 @@ namespace DXGameBase
 						if (l.Length >= 1 && l.Substring ( 0, 1 ) != "#")
 						{
 							// A line with fewer than 14 tokens, a non-numeric field or a duplicate
-							// name throws. The catch then adds a default "user", and users parsed
-							// before the bad line are kept.
+							// name throws. The catch then adds a default "user" unless one was read,
+							// and users parsed before the bad line are kept.
 							int m_l = Int32.Parse ( m_tokens[ 8 ] );
 							int m_cs = Int32.Parse ( m_tokens[ 9 ] );
 							int m_ps = Int32.Parse ( m_tokens[ 10 ] );
@@ -101,7 +101,8 @@ namespace DXGameBase
 			catch ( Exception )
 			{
 				User m_user = new User ();
-				m_users.Add ( m_user.m_userName, m_user );
+				if ( !m_users.ContainsKey ( m_user.m_userName ) )
+					m_users.Add ( m_user.m_userName, m_user );
 				m_lastUser = m_user.m_userName;
 			}
 		}

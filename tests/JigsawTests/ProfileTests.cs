@@ -72,6 +72,18 @@ public class ProfileTests
     }
 
     [Fact]
+    public void ABadLineAfterTheDefaultProfileKeepsThatProfile()
+    {
+        Host.Prepare();
+        File.WriteAllLines(s_settings, new[] { "On On On On On Easy   0 5 0 0 50 50 user", "On On On" });
+        using (Host host = new Host(true))
+        {
+            Assert.True(host.m_game.m_uiUserName.m_visible);
+            Assert.Equal(5, host.m_game.m_settings.GetLastUser().m_colorSelected);
+        }
+    }
+
+    [Fact]
     public void DeletedProfileIsGoneFromTheSettingsAfterCloseAndTheNextStartListsTheRest()
     {
         TwoProfiles();
