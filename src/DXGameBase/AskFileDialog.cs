@@ -26,7 +26,7 @@ namespace DXGameBase
         /// <summary>
         /// Opens a save or open dialog primed with the last file chosen for _theID, stores the
         /// result under that ID in the current user's registry, and returns the file name, which is
-        /// empty when nothing was ever chosen.
+        /// empty when the dialog was cancelled.
         /// </summary>
         public static string AskTheUserForFileName(bool _isSave, string _theID, string _exts)
         {
@@ -57,15 +57,14 @@ namespace DXGameBase
             if (file != null && (string)file != "")
             {
                 theDialog.FileName = (string)file;
-                // Needs a backslash in the stored path; without one LastIndexOf returns -1 and
-                // Substring throws.
-                theDialog.InitialDirectory = ((string)file).Substring(0, ((string)file).LastIndexOf('\\'));
+                // The folder is taken with the platform's own separator.
+                theDialog.InitialDirectory = System.IO.Path.GetDirectoryName((string)file);
             }
-            theDialog.ShowDialog();
+            if (theDialog.ShowDialog() != DialogResult.OK)
+                return "";
             try
             {
-                // Stored even when the dialog was cancelled, so the remembered value is whatever
-                // FileName held afterwards.
+                // Only a chosen file is remembered.
                 Registry.SetValue(s_registryRoot, _theID, theDialog.FileName);
             }
             catch

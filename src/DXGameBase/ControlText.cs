@@ -480,13 +480,12 @@ namespace DXGameBase
                 texture = m_textureManager.GetTexture(anim.m_textureID);
                 Color btnColor = _grayed ? Color.Gray : grayedColor;
                 Color implimentColor = grayedColor;
-                // Unlike the button, this fade has no lower clamp. A negative channel makes
-                // Color.FromArgb throw.
+                // As for the button, the fade is clamped to 0..255.
                 if (m_tooltip > 0 && m_tooltip < 40)
                     btnColor = Color.FromArgb(implimentColor.A,
-                                                        Math.Min(implimentColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255),
-                                                        Math.Min(implimentColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255),
-                                                        Math.Min(implimentColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255));
+                                                        Math.Max(Math.Min(implimentColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                        Math.Max(Math.Min(implimentColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                        Math.Max(Math.Min(implimentColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
                 else if (m_tooltip >= 40)
                     btnColor = Color.FromArgb(implimentColor.A, 
                                                     Math.Min(implimentColor.R+1, 255), 
@@ -829,6 +828,15 @@ namespace DXGameBase
                                                         _y - m_pos.Y + oAnim.m_srcArea.Y,
                                                         1,
                                                         1);
+                    // As in MouseMove, a texel outside the texture counts as a miss, and the lock
+                    // is skipped.
+                    if (pixelRect.X < 0 || pixelRect.Y < 0
+                            || pixelRect.X >= m_textureManager.GetTexture(oAnim.m_textureID).m_width
+                            || pixelRect.Y >= m_textureManager.GetTexture(oAnim.m_textureID).m_height)
+                    {
+                        return false;
+                    }
+
                     // The lock reads one texel. The rank array is given as {height, width}, so the
                     // texel lands in pixels[0, 0]. Every lock is matched by the UnlockRectangle
                     // below before any return.
@@ -1034,7 +1042,7 @@ namespace DXGameBase
                                                         1,
                                                         1);
 
-                    // Unlike MouseDown, the texel coordinates are checked against the texture size
+                    // As in MouseDown, the texel coordinates are checked against the texture size
                     // before locking. A pixel outside the texture counts as not hovered, and the
                     // lock is skipped.
                     if (_x - m_pos.X + oAnim.m_srcArea.X < 0 || _y - m_pos.Y + oAnim.m_srcArea.Y < 0

@@ -198,8 +198,7 @@ namespace DXGameBase
 
         /// <summary>
         /// Writes the same line format that Load reads: the control type, then comma-separated
-        /// extras, with "content" always last. It returns true even when the write fails, because
-        /// the exception is swallowed.
+        /// extras, with "content" always last. It returns false when the write fails.
         /// </summary>
         public bool Save(string _path, string _fileName)
         {
@@ -249,6 +248,7 @@ namespace DXGameBase
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -617,8 +617,8 @@ namespace DXGameBase
                             cc.m_pos.X += (_x - m_oldMouseX);
                             cc.m_pos.Y += (_y - m_oldMouseY);
                         }
-                        // For "titlebar" the recorded point is not updated, so each move adds the
-                        // full offset from that point again.
+                        // For "titlebar" the recorded point is not updated: the host moves the window
+                        // by the offset, which puts the pointer back on that point in the window.
                         if (c.m_controlID != "titlebar")
                         {
                             m_oldMouseX = _x;

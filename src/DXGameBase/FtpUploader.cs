@@ -33,12 +33,12 @@ namespace DXGameBase
         }
 
 	    /// <summary>
-	    /// The thread reads the m_ fields when it starts running. A second Upload call made before
-	    /// that may overwrite them, so the first thread could send the later file.
+	    /// The thread runs on a copy of the m_ fields taken here, so a second Upload call made
+	    /// before it starts cannot change what it sends.
 	    /// </summary>
 	    private void Run()
 	    {
-            Thread t1 = new Thread(new ThreadStart(this.DoSomethingOnAThread));
+            Thread t1 = new Thread(new ThreadStart(((FtpUploader)MemberwiseClone()).DoSomethingOnAThread));
 
 		    t1.Start();
 		    threads.Add(t1);

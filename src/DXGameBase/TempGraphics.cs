@@ -117,9 +117,9 @@ namespace DXGameBase
 
                     case Operations.TransformTranslateDX:
                         rectTransform = _sprite.Transform;
-                        // Translate is built on the current transform, so queue a scale before a
-                        // translate to keep both.
-                        rectTransform.Translate(tmpG.m_translateX, tmpG.m_translateY, tmpG.m_translateZ);
+                        // The translation is multiplied after the current transform, so queue a
+                        // scale before a translate to keep both.
+                        rectTransform *= Matrix.Translation(new Vector3(tmpG.m_translateX, tmpG.m_translateY, tmpG.m_translateZ));
                         _sprite.Transform = rectTransform;
                         break;
                     default:

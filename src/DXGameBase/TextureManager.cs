@@ -175,11 +175,12 @@ namespace DXGameBase
                     Rectangle rect = new Rectangle(0, 0, tmp, tmp);
 
                     int[] array2 = new int[2];
-                    array2[0] = m_originalHeight;
-                    array2[1] = m_originalWidth;
+                    array2[0] = rect.Height;
+                    array2[1] = rect.Width;
 
                     // The shape array is given as rows then columns, matching how the bitmap is
-                    // indexed as [row, column].
+                    // indexed as [row, column], and covers the whole locked rectangle so that
+                    // its rows match the texture's.
                     uint[,] bitmap = (uint[,])m_texture.LockRectangle(typeof(uint), 0, rect, LockFlags.None, array2);
 
                     for (int j = 0; j < rect.Height; j++)
@@ -326,14 +327,14 @@ namespace DXGameBase
             m_count = _count;
             m_storeMatrix = _storeMatrix;
 
-            // The existence check uses the prefix without _path. If the file is not found, the
-            // constructor returns and m_texture stays null.
-            if (!File.Exists(m_fileName))
+            // The frames are looked for in _path. If the first is not found, the constructor
+            // returns and m_texture stays null.
+            if (!File.Exists(_path + m_fileName))
             {
                 return;
             }
 
-            ImageInformation info = TextureLoader.ImageInformationFromFile(m_fileName);
+            ImageInformation info = TextureLoader.ImageInformationFromFile(_path + m_fileName);
             m_tileWidth = info.Width;
             m_tileHeight = info.Height;
 
@@ -373,7 +374,7 @@ namespace DXGameBase
 
             for (int j = 0; j < _count; j++)
             {
-                Bitmap current = new Bitmap(_fileNamePrefix + j + _ext);
+                Bitmap current = new Bitmap(_path + _fileNamePrefix + j + _ext);
                 if (_storeMatrix)
                 {
                     // Each frame is placed at column j%across and row j/up.
@@ -389,7 +390,7 @@ namespace DXGameBase
             textureversion.Save(ms, ImageFormat.Bmp);
             // Also writes the combined sheet to disk beside the frames, with "s" added after the
             // prefix.
-            textureversion.Save(_fileNamePrefix+"s"+_ext);
+            textureversion.Save(_path + _fileNamePrefix+"s"+_ext);
 
             ms.Position = 0;
 
