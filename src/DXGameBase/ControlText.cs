@@ -776,9 +776,7 @@ namespace DXGameBase
                         {
                             if (m_pos.X > _x)
                             {
-                                // On this path the handle is placed at half its own width when the
-                                // click is left of the track. The other slider paths use 0.
-                                extra.m_pos.X = extra.m_pos.Width / 2;
+                                extra.m_pos.X = 0;
                             }
                             else if (_x > m_pos.X + m_pos.Width - extra.m_pos.Width)
                             {

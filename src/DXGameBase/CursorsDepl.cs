@@ -43,9 +43,9 @@ namespace DXGameBase
         foreach (string file in fileLines)
         {
           string line = file.Trim();
-          // Splitting on an empty separator array splits on any whitespace; consecutive spaces
-          // yield empty fields that would make the number parses fail.
-          string[] floats = line.Split(new char[0]);
+          // Splitting on an empty separator array splits on any whitespace; the empty fields
+          // that consecutive spaces yield are dropped.
+          string[] floats = line.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 
           // Blank lines and lines starting with "#" are skipped as comments.
           if (line.Length >= 1 && line.Substring(0, 1) != "#")

@@ -257,7 +257,7 @@ namespace DXGameBase
         /// <summary>
         /// Reads lines of the form "type, kind x y w h [name], ..., content x y w h id font colour
         /// text...". Blank lines and lines starting with '#' are skipped. Any exception stops
-        /// reading, but controls added so far are kept, and the result is always true.
+        /// reading, but controls added so far are kept, and the result is then false.
         /// </summary>
         public bool Load()
         {
@@ -403,6 +403,7 @@ namespace DXGameBase
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }

@@ -526,8 +526,7 @@ namespace DXGameBase
               textureRect.Height = texture.m_originalHeight - 2;
             }
 
-            // The gray tint computed from _grayed is not passed; drawing always uses white.
-            _g.DrawImageDX(ref texture.m_texture, textureRect, center, vec, Color.White);
+            _g.DrawImageDX(ref texture.m_texture, textureRect, center, vec, color);
           }
         }
       }
@@ -601,7 +600,7 @@ namespace DXGameBase
             }
 
 
-            _g.DrawImageDX(ref texture.m_texture, textureRect, center, vec, Color.White);
+            _g.DrawImageDX(ref texture.m_texture, textureRect, center, vec, color);
           }
         }
       }

@@ -77,9 +77,8 @@ namespace DXGameBase
             // request stream is opened.
             request.ContentLength = fileContents.Length;
 
-            Stream requestStream = request.GetRequestStream();
-            requestStream.Write(fileContents, 0, fileContents.Length);
-            requestStream.Close();
+            using (Stream requestStream = request.GetRequestStream())
+                requestStream.Write(fileContents, 0, fileContents.Length);
 
             // Getting the response is the step that completes the transfer and reports the server
             // status. Errors reported by the server surface here as exceptions.

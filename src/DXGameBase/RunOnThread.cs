@@ -43,6 +43,7 @@ namespace DXGameBase
                     proc.StartInfo.Arguments = "\"" + m_command + "\"";
                 }
                 proc.Start();
+                proc.Dispose();
             }
             catch { }
         }

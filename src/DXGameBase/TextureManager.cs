@@ -304,6 +304,7 @@ namespace DXGameBase
                 // finally load the texture into a directX texture and dispose of old stuff.
                 m_texture = TextureLoader.FromStream(_device, ms, m_width, m_height, 1, 0, Format.A8R8G8B8, Pool.Default, Filter.Linear, Filter.Linear, 0);
 
+                gcurrent.Dispose();
                 current.Dispose();
                 ms.Dispose();
                 gs.Dispose();

@@ -165,7 +165,7 @@ namespace DXGameBase
 						else
 				            m_arrowAnim = s_textureManager.GetAnimation ( "tooltiparrow2" );
 						m_newBounds = new Rectangle ( 
-						(int)( ( m_pos.X - 48 - m_limit ) / m_zoom - 48 + 48 / m_zoom ), 
+						(int)( ( m_pos.X - 48 - (int)( m_limit / 2 ) ) / m_zoom - 48 + 48 / m_zoom ), 
 						(int)( ( m_pos.Y ) / m_zoom + 1 * 64/ m_zoom ), m_len + 60,  70 + m_height );
 						m_top = true;
 					}
