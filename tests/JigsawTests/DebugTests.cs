@@ -52,6 +52,8 @@ public class DebugTests
         {
             host.Key(Keys.F6);
             host.Start("things.img");
+            // the browser's page takes clicks until it has closed: one on the ball's place below would restart the puzzle
+            host.Tick(UInterface.s_uiThreshold);
 
             string pos = Path.ChangeExtension(Path.Combine("JigsawFiles", host.Board.m_imageFileName.TrimStart('/')), ".pos");
             string[] names = File.ReadAllLines(pos).Select(l => l.Substring(l.IndexOf("name=") + 5)).ToArray();
