@@ -67,12 +67,11 @@ public class DebugTests
                 Assert.Equal(list.m_objects[i], shown.GetControlText("objects" + (i + 1)));
             }
 
-            // the pieces laid apart, a click on each listed one once the title page has closed (while it closes it
-            // still takes clicks)
+            // the pieces laid apart, a click on each listed one
             List<Piece> pieces = host.Pieces;
             for (int i = 0; i < pieces.Count; i++)
                 Host.Put(pieces[i], 20 + i % 5 * 250, 50 + i / 5 * 250);
-            host.Tick(UInterface.s_uiThreshold);
+            host.Tick(1);
             for (int i = 0; i < list.m_objects.Count; i++)
             {
                 Piece p = pieces.Find(q => q.m_name == list.m_objects[i]);
