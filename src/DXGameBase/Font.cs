@@ -276,8 +276,6 @@ namespace DXGameBase
         {
             // Load image of character
             ImageInformation imageInformation = TextureLoader.ImageInformationFromFile(_path + _fileName);
-            // The constructor's parameters are horizontal then vertical kerning, while FontManager
-            // passes its vertical field first.
             m_scale = _scale;
             m_kerningHorizontal = _kerningH;
             m_kerningVertical = _kerningV;

@@ -34,9 +34,9 @@ namespace DXGameBase
                     AddFont(_path, chunks[0], chunks[1], chunks[2].ToLower(), _device, float.Parse(chunks[3]), int.Parse(chunks[4]), int.Parse(chunks[5]));
             }
         }
-        public void AddFont(string _path, string _fontImageFile, string _fontDescFile, string _fontName, Device _device, float _scale, int _kerningV, int _kerningH)
+        public void AddFont(string _path, string _fontImageFile, string _fontDescFile, string _fontName, Device _device, float _scale, int _kerningH, int _kerningV)
         {
-            Font font = new Font(_path, _fontImageFile, _fontDescFile, _device, _scale, _kerningV, _kerningH);
+            Font font = new Font(_path, _fontImageFile, _fontDescFile, _device, _scale, _kerningH, _kerningV);
             // Names are lowercased by the constructor before this call; a duplicate name makes
             // Dictionary.Add throw.
             m_fonts.Add(_fontName, font);
