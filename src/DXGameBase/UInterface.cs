@@ -629,84 +629,75 @@ namespace DXGameBase
                     }
                 }
 
+            bool flag = false;
+            for (int i = m_controls.Count - 1; i >= 0; i--)
             {
-                bool flag = false;
+                ControlText c = m_controls[i];
+                if (c.m_type == "image" || c.m_type == "text" || c.m_type == "opaqueimage")
                 {
-                    
+                    continue;
+                }
+                if (c.m_type == "button" && c.m_resizeEffect)
+                {
+                    c.m_animatedButton.Mouse(_x, _y, _mouseButtons != System.Windows.Forms.MouseButtons.None);
+                }
+                if (c.m_type == "button" || c.m_type == "checkbox"
+                    || c.m_type == "slider" || c.m_type == "edit")
+                {
+                    bool wasHovered = c.m_hovered;
+                    c.MouseMove(_x, _y, _mouseButtons);
+
+                    // Entering a control resets its tooltip timer, records where
+                    // the pointer entered, and plays the hover sound once.
+                    if (!wasHovered && c.m_hovered)
                     {
+                        c.m_tooltip = 0;
+                        m_hoveredMouse = new System.Drawing.Point(_x, _y);
+                        flag = true;
+                        SoundPlayer.PlaySound("hover.wav");
+                    }
+                    if (wasHovered && !c.m_hovered)
+                    {
+                        m_hoveredText = "";
+                        c.m_tooltip = 0;
+                    }
+
+                    if (c.m_hovered)
+                    {
+                        flag = true;
+                        // Until the tooltip timer passes 40 ticks, other controls
+                        // lose their hover so only one tooltip can start. The
+                        // method then stops scanning.
+                        if (c.m_tooltip <= 40)
                         {
-                            for (int i = m_controls.Count - 1; i >= 0; i--)
+                            m_hoveredMouse = new System.Drawing.Point(_x, _y);
+                            for (int j = m_controls.Count - 1; j >= 0; j--)
                             {
-                                ControlText c = m_controls[i];
-                                if (c.m_type == "image" || c.m_type == "text" || c.m_type == "opaqueimage")
+                                if (m_controls[j].m_hovered && i != j)
                                 {
-                                    continue;
-                                }
-                                if (c.m_type == "button" && c.m_type == "button" && c.m_resizeEffect)
-                                {
-                                    c.m_animatedButton.Mouse(_x, _y, _mouseButtons != System.Windows.Forms.MouseButtons.None);
-                                }
-                                if (c.m_type == "button" || c.m_type == "checkbox"
-                                    || c.m_type == "slider" || c.m_type == "edit")
-                                {
-                                    bool wasHovered = c.m_hovered;
-                                    c.MouseMove(_x, _y, _mouseButtons);
-
-                                    // Entering a control resets its tooltip timer, records where
-                                    // the pointer entered, and plays the hover sound once.
-                                    if (!wasHovered && c.m_hovered)
-                                    {
-                                        c.m_tooltip = 0;
-                                        m_hoveredMouse = new System.Drawing.Point(_x, _y);
-                                        flag = true;
-                                        SoundPlayer.PlaySound("hover.wav");
-                                    }
-                                    if (wasHovered && !c.m_hovered)
-                                    {
-                                        m_hoveredText = "";
-                                        c.m_tooltip = 0;
-                                    }
-
-                                    if (c.m_hovered)
-                                    {
-                                        flag = true;
-                                        // Until the tooltip timer passes 40 ticks, other controls
-                                        // lose their hover so only one tooltip can start. The
-                                        // method then stops scanning.
-                                        if (c.m_tooltip <= 40)
-                                        {
-                                            m_hoveredMouse = new System.Drawing.Point(_x, _y);
-                                            for (int j = m_controls.Count - 1; j >= 0; j--)
-                                            {
-                                                if (m_controls[j].m_hovered && i != j)
-                                                {
-                                                    m_controls[i].m_tooltip = 0;
-                                                    m_controls[j].m_hovered = false;
-                                                    m_controls[j].m_tooltip = 0;
-                                                    m_hoveredText = "";
-                                                    Tooltip.s_tooltipString = "";
-                                                    Tooltip.s_foundTooltip = false;
-                                                }
-                                            }
-                                            return true;
-                                        }
-                                    }
-                                    else
-                                    {
-                                        c.m_tooltip = 0;
-                                    }
+                                    m_controls[i].m_tooltip = 0;
+                                    m_controls[j].m_hovered = false;
+                                    m_controls[j].m_tooltip = 0;
+                                    m_hoveredText = "";
+                                    Tooltip.s_tooltipString = "";
+                                    Tooltip.s_foundTooltip = false;
                                 }
                             }
-                            if (!flag)
-                            {
-                                m_hoveredText = "";
-                                return false;
-                            }
-                                return true;
+                            return true;
                         }
+                    }
+                    else
+                    {
+                        c.m_tooltip = 0;
                     }
                 }
             }
+            if (!flag)
+            {
+                m_hoveredText = "";
+                return false;
+            }
+            return true;
         }
 
         public void MouseUp(int _x, int _y)
@@ -785,9 +776,9 @@ namespace DXGameBase
                     // count of 29 gives 765, capped at 255. The divisor is never zero because this
                     // branch needs a count below 30.
                     color = (255 / ((s_uiThreshold - m_uiStartCount))) * 3;
-                    // Gaussian zoom exp(-(d/30)^2), where d is the ticks left. d=30 gives about
+                    // Gaussian zoom exp(-(d/s_uiThreshold)^2), where d is the ticks left. d=30 gives about
                     // 0.37, d=15 gives about 0.78, and d=1 gives almost 1.
-                    scale = (float)Math.Pow(Math.E, -((float)(s_uiThreshold - m_uiStartCount) / 30) * ((float)(s_uiThreshold - m_uiStartCount) / 30));
+                    scale = (float)Math.Pow(Math.E, -((float)(s_uiThreshold - m_uiStartCount) / s_uiThreshold) * ((float)(s_uiThreshold - m_uiStartCount) / s_uiThreshold));
                     if (color > 255)
                         color = 255;
                 }
@@ -796,7 +787,7 @@ namespace DXGameBase
                     // m_uiEndCount has already been decremented, so d starts at 1 and the divisor
                     // stays positive.
                     color = (255 / ((s_uiThreshold - m_uiEndCount))) * 3;
-                    scale = (float)Math.Pow(Math.E, -((float)(s_uiThreshold - m_uiEndCount) / 30) * ((float)(s_uiThreshold - m_uiEndCount) / 30));
+                    scale = (float)Math.Pow(Math.E, -((float)(s_uiThreshold - m_uiEndCount) / s_uiThreshold) * ((float)(s_uiThreshold - m_uiEndCount) / s_uiThreshold));
                     if (color > 255)
                         color = 255;
                     // When opening, the colour stays white and only the zoom changes. Alpha fading
