@@ -258,7 +258,7 @@ namespace DXGameBase
 	    /// <param name="_starting"></param>
         public void DrawText(TempGraphics _g,bool _grayed, Color _effectColour, float _sx, float _sy, bool _resizeEffect, float _effect, bool _background,bool _starting)
         {
-            int attempts = 0;
+            int imageCount = 0;
             Color grayedColor = _grayed ? Color.Gray: _effectColour;
 
 		    // Pure white means "no tint". The text then uses the control's named colour instead.
@@ -289,12 +289,12 @@ namespace DXGameBase
             foreach (Extras extra in m_extras)
             {
                 if (extra.m_type.ToLower() == "image")
-                    attempts++;
+                    imageCount++;
             }
 
             // m_countImages is refreshed on every draw from the "image" extras only. The frame
             // choices below depend on this count.
-            m_countImages = attempts;
+            m_countImages = imageCount;
             // Every path draws under this scale. Branches that change it restore it.
             _g.TransformScaleDX(_sx, _sy, 1);
             
@@ -320,7 +320,7 @@ namespace DXGameBase
                 // With no image extras the background is drawn as a pattern frame, and m_text must
                 // be a key in the texts manager. Otherwise the first extra is drawn as the
                 // animation.
-                if (attempts < 1)
+                if (imageCount < 1)
                 {
 				    Rectangle pos = m_pos;
 				    string text = m_textsManager.GetText(m_text);
@@ -407,47 +407,47 @@ namespace DXGameBase
                 float scaleX = 1;
                 float scaleY = 1;
                 // The resize effect applies only once the slide-in has finished (_effect >= 1) and
-                // the control is hovered. destRect is divided by the scale at line 429 so the draw
+                // the control is hovered. destRect is divided by the scale below so the draw
                 // position stays put under the enlarged transform.
                 if (_resizeEffect && m_resizeEffect && _effect >= 1 && m_hovered)
                 {
-                    scaleX = ((float)destRect.Width / m_pos.Width);
-                    scaleY = ((float)destRect.Height / m_pos.Height);
+                    scaleX = (destRect.Width / m_pos.Width);
+                    scaleY = (destRect.Height / m_pos.Height);
                     _g.TransformScaleDX(scaleX * _sx, scaleY * _sy, 1);
                 }
 
-                if (buttonFrame >= attempts)
+                if (buttonFrame >= imageCount)
                 {
                     buttonFrame = 0;
                 }
                 // draw the frame and draw the button with indication
-                if (attempts > 0)
+                if (imageCount > 0)
                 {
 
                     anim = m_textureManager.GetAnimation(m_extras[buttonFrame].m_text);
                     texture = m_textureManager.GetTexture(anim.m_textureID);
 
-                    Color implimentColor = grayedColor;
+                    Color baseColor = grayedColor;
                     // While m_tooltip counts from 1 to 39 the highlight fades in. The channel
                     // offset goes from about -45 up to +48, clamped to 0..255. Example: m_tooltip
                     // 20 gives +0. At 40 and above only +1 is left. At 0 a flat +50 highlight is
                     // used.
                     if (m_tooltip > 0 && m_tooltip < 40)
-                        btnColor = Color.FromArgb(implimentColor.A,
-                                                    Math.Max(Math.Min(implimentColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                    Math.Max(Math.Min(implimentColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                    Math.Max(Math.Min(implimentColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
+                        btnColor = Color.FromArgb(baseColor.A,
+                                                    Math.Max(Math.Min(baseColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                    Math.Max(Math.Min(baseColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                    Math.Max(Math.Min(baseColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
                     else if (m_tooltip >= 40)
-                        btnColor = Color.FromArgb(implimentColor.A,
-                                                        Math.Min(implimentColor.R + 1, 255),
-                                                        Math.Min(implimentColor.G + 1, 255),
-                                                        Math.Min(implimentColor.B + 1, 255));
+                        btnColor = Color.FromArgb(baseColor.A,
+                                                        Math.Min(baseColor.R + 1, 255),
+                                                        Math.Min(baseColor.G + 1, 255),
+                                                        Math.Min(baseColor.B + 1, 255));
                     else
                     {
-                        btnColor = Color.FromArgb(implimentColor.A,
-                                                        Math.Min(implimentColor.R + 50, 255), 
-                                                        Math.Min(implimentColor.G + 50, 255),
-                                                        Math.Min(implimentColor.B + 50, 255));
+                        btnColor = Color.FromArgb(baseColor.A,
+                                                        Math.Min(baseColor.R + 50, 255), 
+                                                        Math.Min(baseColor.G + 50, 255),
+                                                        Math.Min(baseColor.B + 50, 255));
                         if (_grayed) btnColor = Color.Gray;
                     }
 
@@ -472,31 +472,31 @@ namespace DXGameBase
             {
                 // A hovered checkbox uses the middle image. A checked one always shows frame 1,
                 // and frame 2 holds the caption position.
-                int buttonFrame = m_hovered ? attempts / 2 : 0;
+                int buttonFrame = m_hovered ? imageCount / 2 : 0;
 
                 if (m_checked) buttonFrame = 1;
 
                 anim = m_textureManager.GetAnimation(m_extras[buttonFrame].m_text);
                 texture = m_textureManager.GetTexture(anim.m_textureID);
                 Color btnColor = _grayed ? Color.Gray : grayedColor;
-                Color implimentColor = grayedColor;
+                Color baseColor = grayedColor;
                 // As for the button, the fade is clamped to 0..255.
                 if (m_tooltip > 0 && m_tooltip < 40)
-                    btnColor = Color.FromArgb(implimentColor.A,
-                                                        Math.Max(Math.Min(implimentColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                        Math.Max(Math.Min(implimentColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                        Math.Max(Math.Min(implimentColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
+                    btnColor = Color.FromArgb(baseColor.A,
+                                                        Math.Max(Math.Min(baseColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                        Math.Max(Math.Min(baseColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                        Math.Max(Math.Min(baseColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
                 else if (m_tooltip >= 40)
-                    btnColor = Color.FromArgb(implimentColor.A, 
-                                                    Math.Min(implimentColor.R+1, 255), 
-                                                    Math.Min(implimentColor.G+1, 255), 
-                                                    Math.Min(implimentColor.B+1,255) );
+                    btnColor = Color.FromArgb(baseColor.A, 
+                                                    Math.Min(baseColor.R+1, 255), 
+                                                    Math.Min(baseColor.G+1, 255), 
+                                                    Math.Min(baseColor.B+1,255) );
                 else
                 {
-                    btnColor = Color.FromArgb(implimentColor.A,
-                                                        Math.Min(implimentColor.R + 50, 255),
-                                                        Math.Min(implimentColor.G + 50, 255),
-                                                        Math.Min(implimentColor.B + 50, 255));
+                    btnColor = Color.FromArgb(baseColor.A,
+                                                        Math.Min(baseColor.R + 50, 255),
+                                                        Math.Min(baseColor.G + 50, 255),
+                                                        Math.Min(baseColor.B + 50, 255));
                     if (_grayed) btnColor = Color.Gray;
                 }
 
@@ -525,30 +525,30 @@ namespace DXGameBase
 
                 // An edit box needs at least three extras: the frame, the focus overlay, and the
                 // text area at index 2. With no image extras, nothing is drawn.
-                if (attempts > 0)
+                if (imageCount > 0)
                 {
                     Animation anim0 = m_textureManager.GetAnimation(m_extras[buttonFrame].m_text);
                     Animation anim1 = m_textureManager.GetAnimation(m_extras[buttonFrame + 1].m_text);
                     TextureWrap texture0 = m_textureManager.GetTexture(anim0.m_textureID);
                     TextureWrap texture1 = m_textureManager.GetTexture(anim1.m_textureID);
 
-                    Color implimentColor = grayedColor;
+                    Color baseColor = grayedColor;
                     if (m_tooltip > 0 && m_tooltip < 40)
                         btnColor = Color.FromArgb(255,
-                                                    Math.Max(Math.Min(implimentColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                    Math.Max(Math.Min(implimentColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
-                                                    Math.Max(Math.Min(implimentColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
+                                                    Math.Max(Math.Min(baseColor.R + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                    Math.Max(Math.Min(baseColor.G + 50 - 5 * (40 - m_tooltip) / 2, 255), 0),
+                                                    Math.Max(Math.Min(baseColor.B + 50 - 5 * (40 - m_tooltip) / 2, 255), 0));
                     else if (m_tooltip >= 40)
                         btnColor = Color.FromArgb(255,
-                                                        Math.Min(implimentColor.R + 1, 255),
-                                                        Math.Min(implimentColor.G + 1, 255),
-                                                        Math.Min(implimentColor.B + 1, 255));
+                                                        Math.Min(baseColor.R + 1, 255),
+                                                        Math.Min(baseColor.G + 1, 255),
+                                                        Math.Min(baseColor.B + 1, 255));
                     else
                     {
                         btnColor = Color.FromArgb(255,
-                                                        Math.Min(implimentColor.R + 50, 255),
-                                                        Math.Min(implimentColor.G + 50, 255),
-                                                        Math.Min(implimentColor.B + 50, 255));
+                                                        Math.Min(baseColor.R + 50, 255),
+                                                        Math.Min(baseColor.G + 50, 255),
+                                                        Math.Min(baseColor.B + 50, 255));
                         if (_grayed) btnColor = Color.Gray;
                     }
 
@@ -577,10 +577,10 @@ namespace DXGameBase
                             m_blink = true;
 
                         // draw the edit's caret
-                        Animation need2 = m_textureManager.GetAnimation((m_blink && m_blinkTimer >= 15) ? "caret_blink" : "caret");
+                        Animation caretAnim = m_textureManager.GetAnimation((m_blink && m_blinkTimer >= 15) ? "caret_blink" : "caret");
 
-                        TextureWrap texture2 = m_textureManager.GetTexture(need2.m_textureID);
-                        need2.Draw(_g, texture2.m_texture, m_pos.X + m_extras[buttonFrame].m_pos.X + distance, m_pos.Y + m_extras[buttonFrame].m_pos.Y + (int)effectY, grayedColor);
+                        TextureWrap caretTexture = m_textureManager.GetTexture(caretAnim.m_textureID);
+                        caretAnim.Draw(_g, caretTexture.m_texture, m_pos.X + m_extras[buttonFrame].m_pos.X + distance, m_pos.Y + m_extras[buttonFrame].m_pos.Y + (int)effectY, grayedColor);
                     }
                     if (Debug.s_debug) DrawBackground.DrawDebugFrame(_g, ref m_textureManager, m_pos, Color.Red);
                     return;
