@@ -57,30 +57,30 @@ namespace DXGameBase
 							// A line with fewer than 14 tokens, a non-numeric field or a duplicate
 							// name throws. The catch then adds a default "user" unless one was read,
 							// and users parsed before the bad line are kept.
-							int m_l = Int32.Parse ( m_tokens[ 8 ] );
-							int m_cs = Int32.Parse ( m_tokens[ 9 ] );
-							int m_ps = Int32.Parse ( m_tokens[ 10 ] );
-							int m_snDs = Int32.Parse ( m_tokens[ 11 ] );
-							int m_sdVl = Int32.Parse ( m_tokens[ 12 ] );
-							int m_mucVl = Int32.Parse ( m_tokens[ 13 ] );
+							int m_lastLevel = Int32.Parse ( m_tokens[ 8 ] );
+							int m_colorSelected = Int32.Parse ( m_tokens[ 9 ] );
+							int m_patternSelected = Int32.Parse ( m_tokens[ 10 ] );
+							int m_snapDistance = Int32.Parse ( m_tokens[ 11 ] );
+							int m_soundVolume = Int32.Parse ( m_tokens[ 12 ] );
+							int m_musicVolume = Int32.Parse ( m_tokens[ 13 ] );
 							
 							User m_user = new User ();
 							
-							string m__userName = "";
+							string m_userName = "";
 							for ( int i = 14 ; i < m_tokens.Length ; i ++ )
 							{
-								m__userName += m_tokens[ i ];
+								m_userName += m_tokens[ i ];
 								if ( i < m_tokens.Length-1 )
-								m__userName += " ";
+								m_userName += " ";
 							}
 							
-							m_user.m_userName = m__userName;
-							m_user.m_lastLevel = m_l;
-							m_user.m_colorSelected = m_cs;
-							m_user.m_patternSelected = m_ps;
-							m_user.m_snapDistance = m_snDs;
-							m_user.m_soundVolume = m_sdVl;
-							m_user.m_musicVolume = m_mucVl;
+							m_user.m_userName = m_userName;
+							m_user.m_lastLevel = m_lastLevel;
+							m_user.m_colorSelected = m_colorSelected;
+							m_user.m_patternSelected = m_patternSelected;
+							m_user.m_snapDistance = m_snapDistance;
+							m_user.m_soundVolume = m_soundVolume;
+							m_user.m_musicVolume = m_musicVolume;
 							
 							m_user.m_music = m_tokens[ 0 ];
 							m_user.m_sound = m_tokens[ 1 ];
@@ -91,9 +91,9 @@ namespace DXGameBase
 							m_user.m_game = m_tokens[ 6 ];
 							m_user.m_gameMode = m_tokens[ 7 ];
 							
-							m_users.Add ( m__userName, m_user );
+							m_users.Add ( m_userName, m_user );
 							// The last line in the file becomes the current user.
-							m_lastUser = m__userName;
+							m_lastUser = m_userName;
 						}
 					}
 				}
