@@ -37,7 +37,7 @@ namespace DXGameBase
             tmpG.m_operation = Operations.DrawImageDX;
             tmpG.m_texture = _texture;
             tmpG.m_src = _src;
-            tmpG.m_spriteCenter = _spriteCenter; ;
+            tmpG.m_spriteCenter = _spriteCenter;
             tmpG.m_spritePosition = _spritePosition;
             tmpG.m_selectionColor = _selectionColor;
 
@@ -79,13 +79,13 @@ namespace DXGameBase
             AddOperation(tmpG);
         }
 
-        private static void DrawTheList(ref List<TempGraphics> s_operationsListSynchronized, Sprite _sprite)
+        private static void DrawTheList(ref List<TempGraphics> _operations, Sprite _sprite)
         {
             Matrix rectTransform;
 
             // Operations replay in queue order, and each transform acts on the sprite transform
             // left by the earlier ones.
-            foreach (TempGraphics tmpG in s_operationsListSynchronized)
+            foreach (TempGraphics tmpG in _operations)
             {
                 switch (tmpG.m_operation)
                 {

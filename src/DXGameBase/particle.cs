@@ -15,7 +15,7 @@ namespace DXGameBase
 		float m_vy;
 		float m_G;
 		float m_attenuation = 1f;
-		Color m_id;
+		Color m_colour;
 		bool m_outsider;
 		int m_animCount;
 
@@ -25,7 +25,7 @@ namespace DXGameBase
 			Point m_pt = CreateRandomPoint ( _x, _y, _drift );
 			m_x = m_pt.X;
 			m_y = m_pt.Y;
-			m_id = RandomColor ();
+			m_colour = RandomColor ();
 			// The initial velocity on each axis is uniform in the range [-shock, +shock).
 			m_vx = CreateRandomFloat ( _maxXshock );
 			m_vy = CreateRandomFloat ( _maxYshock );
@@ -61,9 +61,7 @@ namespace DXGameBase
 
 		private string GetDebug ( )
 		{
-			string m_dbg = "";
-			
-			return m_dbg;
+			return "";
 		}
 
 		internal static void CreateExplosion ( int _x, int _y, int _count, int _drift, double _maxXshock, double _maxYshock

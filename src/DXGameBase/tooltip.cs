@@ -19,7 +19,7 @@ namespace DXGameBase
 		public const int s_tooltipThreshold = 40;
 		public static string s_tooltipString = "";
 		public static Point s_tooltipPos;
-		public static int m_count = 0;
+		public static int s_count = 0;
 		public static int s_tooltipStartCount = 0;
 		public static int s_tooltipStep = 1;
 		/// <summary>
@@ -117,8 +117,8 @@ namespace DXGameBase
 					
 				}
 				
-				// Once m_count reaches 300 the scaled frame and text are no longer drawn.
-				if ( m_count < 300 )
+				// Once s_count reaches 300 the scaled frame and text are no longer drawn.
+				if ( s_count < 300 )
 				if ( m_zoom > 0 && m_zoom < 1f )
 					_g.TransformScaleDX ( _sx * m_zoom , _sy * m_zoom, 1f );
 
@@ -165,7 +165,7 @@ namespace DXGameBase
 						else
 				            m_arrowAnim = s_textureManager.GetAnimation ( "tooltiparrow2" );
 						m_newBounds = new Rectangle ( 
-						(int)( ( m_pos.X - 48 - (int)( m_limit / 2 ) ) / m_zoom - 48 + 48 / m_zoom ), 
+						(int)( ( m_pos.X - 48 - m_limit / 2 ) / m_zoom - 48 + 48 / m_zoom ), 
 						(int)( ( m_pos.Y ) / m_zoom + 1 * 64/ m_zoom ), m_len + 60,  70 + m_height );
 						m_top = true;
 					}
@@ -191,19 +191,19 @@ namespace DXGameBase
 						else
 				            m_arrowAnim = s_textureManager.GetAnimation ( "tooltiparrow2" );
 						m_newBounds = new Rectangle ( 
-						(int)( ( m_pos.X - 48 - (int)( m_limit / 2 ) ) / m_zoom - 48 + 48 / m_zoom), 
+						(int)( ( m_pos.X - 48 - m_limit / 2 ) / m_zoom - 48 + 48 / m_zoom), 
 						(int)( ( m_pos.Y ) / m_zoom + 1 * 64/ m_zoom ), m_len + 60,  70 + m_height );
 						m_top = true;
 					}
 				}
 
-				if ( m_count < 300 )
+				if ( s_count < 300 )
 				{
 					DrawBackground.DrawPatternFrame ( _g, ref s_textureManager, m_newBounds, "frame", m_withoutAlpha, false, "" );
 
 					if ( m_top )
 						m_arrowAnim.Draw ( _g, s_textureManager.GetTexture ( "controls" ).m_texture, 
-                                        m_newBounds.X + 48 + (int)( m_limit / 3 ), 
+                                        m_newBounds.X + 48 + m_limit / 3, 
                                         (int)( m_newBounds.Top - 40 * m_zoom ), m_withoutAlpha );
 					else
 				m_arrowAnim.Draw ( _g, s_textureManager.GetTexture ( "controls" ).m_texture,
@@ -213,17 +213,17 @@ namespace DXGameBase
 
 				// Restores the unzoomed scale set at the start of Draw, so the text is drawn at
 				// full size.
-				if ( m_count < 300 )
+				if ( s_count < 300 )
 					if ( m_zoom > 0 && m_zoom < 1f )
 						_g.TransformScaleDX ( _sx , _sy, 1f );
 
 				// Text appears only after the grow-in completes (zoom 1). It is hidden during both
 				// grow and fade.
-				if ( m_count < 300 )
+				if ( s_count < 300 )
 					if ( m_zoom >= 1f && s_foundTooltip )
 				{
 					if ( m_top )
-					s_fontManager.GetFont ( "thick3" ).DrawTextMultiline ( s_tooltipString, _g, (int)( m_pos.X - 24  - (int)( m_limit / 2 ) ), (int)( m_pos.Y + 84 ), m_len + 1, 60 + m_height, Color.Blue );
+					s_fontManager.GetFont ( "thick3" ).DrawTextMultiline ( s_tooltipString, _g, (int)( m_pos.X - 24  - m_limit / 2 ), (int)( m_pos.Y + 84 ), m_len + 1, 60 + m_height, Color.Blue );
 					else
 					s_fontManager.GetFont ( "thick3" ).DrawTextMultiline ( s_tooltipString, _g, (int)( m_pos.X - 24  - m_limit ), m_newBounds.Y + 30, m_len + 1, 60 + m_height, Color.Blue );
 				}
@@ -232,14 +232,14 @@ namespace DXGameBase
 		}
 		
 		/// <summary>
-		/// Called on a timer. m_count restarts only while no tooltip is growing, so it measures how
+		/// Called on a timer. s_count restarts only while no tooltip is growing, so it measures how
 		/// long the current tooltip has been visible.
 		/// </summary>
 		public static void Timer ()
 		{
 			if ( s_tooltipStartCount == 0 )
-		    m_count = 0;
-		    m_count ++;
+		    s_count = 0;
+		    s_count ++;
 		}
 		
 		private static TextureManager s_textureManager;
