@@ -144,31 +144,31 @@ namespace DXGameBase
             float destHeight = m_orig.Height;
             float currWidth = m_current.Width;
             float currHeight = m_current.Height;
-            int l = 0;
+            int row = 0;
             if (m_containsMouse)
             {
                 if (m_containsMouseIsPressed == true)
                 {
-                    l = 2;
+                    row = 2;
                 }
                 else
                 {
-                    l = 1;
+                    row = 1;
                 }
             }
             else
             {
-                l = 0;
+                row = 0;
             }
             // The step index runs past the end after the last step, which stops all further
             // changes.
-            if (m_animCount < m_sizes[l].Length)
+            if (m_animCount < m_sizes[row].Length)
             {
-                destWidth = destWidth * m_sizes[l][m_animCount];
-                destHeight = destHeight * m_sizes[l][m_animCount];
+                destWidth = destWidth * m_sizes[row][m_animCount];
+                destHeight = destHeight * m_sizes[row][m_animCount];
                 if (Math.Round(currWidth) != Math.Round(destWidth))
                 {
-                    float speed = m_speeds[l][m_animCount];
+                    float speed = m_speeds[row][m_animCount];
                     // Weighted average of old and target size. Example: width 100, target 120,
                     // speed 3 gives (300 + 120) / 4 = 105.
                     currWidth = ((currWidth * speed) + destWidth) / (speed + 1);
@@ -197,8 +197,7 @@ namespace DXGameBase
 
         internal string Debug()
         {
-            string _toret = "";
-            return _toret;
+            return "";
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace DXGameBase
         /// </summary>
         List<Thread> threads = new List<Thread>();
 
-	    private void DoSomethingOnAThread()
+	    private void UploadIgnoringErrors()
         {
 		    try
 		    {
@@ -38,7 +38,7 @@ namespace DXGameBase
 	    /// </summary>
 	    private void Run()
 	    {
-            Thread t1 = new Thread(new ThreadStart(((FtpUploader)MemberwiseClone()).DoSomethingOnAThread));
+            Thread t1 = new Thread(new ThreadStart(((FtpUploader)MemberwiseClone()).UploadIgnoringErrors));
 
 		    t1.Start();
 		    threads.Add(t1);
@@ -55,7 +55,7 @@ namespace DXGameBase
         }
 
         /// <summary>
-        /// Runs synchronously and throws on any network or file error; only DoSomethingOnAThread
+        /// Runs synchronously and throws on any network or file error; only UploadIgnoringErrors
         /// catches these.
         /// </summary>
         internal static void UploadOnAThread (string _path, string _fileName, string _serverPortPath, string _user, string _password)

@@ -90,10 +90,6 @@ namespace DXGameBase
 
         bool GetCustomCursor();
 
-        //
-        // new stuff
-        //
-
         Rectangle GetWindowPos();
         void SetWindowPos(Rectangle _r);
 

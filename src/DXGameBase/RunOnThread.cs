@@ -25,7 +25,7 @@ namespace DXGameBase
         }
 
         // This is the thread function.
-        private void DoSomethingOnAThread()
+        private void StartProcess()
         {
             // Any failure to start the process, such as a missing file, is swallowed, so the
             // caller is never told.
@@ -52,7 +52,7 @@ namespace DXGameBase
         {
             // Starting on a separate thread keeps the constructor from blocking the caller while
             // the process launches.
-            thread = new Thread(new ThreadStart(this.DoSomethingOnAThread));
+            thread = new Thread(new ThreadStart(this.StartProcess));
             thread.Start();
         }
     }
