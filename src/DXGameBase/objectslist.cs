@@ -58,7 +58,7 @@ namespace DXGameBase
 			int i = m_objects.IndexOf ( _objectName );
 			// A name not in the list gives index -1. That maps to (s_startx - 150, s_starty),
 			// because both the C# remainder and the division truncate toward zero.
-			return new Point ( s_startx + (int)( i % s_columns * 150 ), s_starty + (int)( i / s_columns * 40 ) );
+			return new Point ( s_startx + i % s_columns * 150, s_starty + i / s_columns * 40 );
 		}
 	}
 }
