@@ -492,13 +492,13 @@ namespace Mahjong
                 m_settings.GetLastUser().m_musicVolume = m_uiOptions.GetSliderValue("slider2");
                 // The DirectX Audio volume runs from -10000 (silent) to 0 (full), in hundredths of
                 // a decibel. The slider value is scaled by 100, so 0 gives -10000, 50 gives -5000
-                // and 100 gives 0. NR_MAX_PUZZLES stands in for that factor 100.
-                int _m_musicVolume = -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
+                // and 100 gives 0.
+                int volume = -(10000 - 100 * m_settings.GetLastUser().m_musicVolume);
                 if (m_music != null && m_music.Playing)
                 {
                     // A slider at 0 yields exactly -10000, so it is raised to -9999.
-                    if (_m_musicVolume <= -10000) { _m_musicVolume = -9999; }
-                    m_music.Volume = _m_musicVolume;
+                    if (volume <= -10000) { volume = -9999; }
+                    m_music.Volume = volume;
                 }
                 // In movable mode (toggled with F9) a press only drags the dialog, and no option
                 // is applied.
@@ -596,11 +596,11 @@ namespace Mahjong
                             {
                                 // This check uses < where the other volume paths use <=, so a
                                 // slider at 0 sets -10000 here rather than -9999.
-                                _m_musicVolume = -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
-                                if (_m_musicVolume < -10000) { _m_musicVolume = -9999; }
+                                volume = -(10000 - 100 * m_settings.GetLastUser().m_musicVolume);
+                                if (volume < -10000) { volume = -9999; }
                                 if (m_music != null && m_music.Playing)
                                 {
-                                    m_music.Volume = _m_musicVolume;
+                                    m_music.Volume = volume;
                                 }
                             }
 
@@ -907,11 +907,11 @@ namespace Mahjong
                         else
                             if (m_uiUserName.m_controlPressed == "usersdelete" + (index + 1))
                             {
-                                string failedRemovedUser = m_uiUserName.GetControlText("users" + (index + 1));
+                                string userDeletion = m_uiUserName.GetControlText("users" + (index + 1));
                                 // The profile named "user" can never be deleted.
-                                if (failedRemovedUser != "user")
+                                if (userDeletion != "user")
                                 {
-                                    m_settings.RemoveUser(failedRemovedUser);
+                                    m_settings.RemoveUser(userDeletion);
                                     m_uiUserName.RemoveControl("users" + (index + 1));
                                     m_uiUserName.RemoveControl("usersdelete" + (index + 1));
                                     // After a deletion the remaining buttons are rebuilt so their
@@ -1105,12 +1105,12 @@ namespace Mahjong
                     SoundPlayer.SetVolume(m_settings.GetLastUser().m_soundVolume);
                     m_settings.GetLastUser().m_musicVolume = m_uiOptions.GetSliderValue("slider2"); 
                     {
-                       int _m_musicVolume= -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
+                       int volume= -(10000 - 100 * m_settings.GetLastUser().m_musicVolume);
                             
                        if (m_music != null && m_music.Playing)
                        {
-                           if (_m_musicVolume < -10000) { _m_musicVolume = -9999; }
-                           m_music.Volume = _m_musicVolume;
+                           if (volume < -10000) { volume = -9999; }
+                           m_music.Volume = volume;
                        }
                     }
                 }
@@ -1328,7 +1328,7 @@ namespace Mahjong
                     if (_ui.m_hoveredText != Tooltip.s_tooltipString)
                     {
                         Tooltip.s_tooltipStartCount = 0;
-                        Tooltip.s_tooltipEndCount = 40;
+                        Tooltip.s_tooltipEndCount = Tooltip.s_tooltipThreshold;
                     }
                     else
                     {
@@ -1341,7 +1341,7 @@ namespace Mahjong
         #region Loaders
         /// <summary>
         /// Builds one select button and one delete button per profile, 42 pixels apart starting at
-        /// y=500. At most NR_MAX_INTERFACES profiles are listed.
+        /// y=500. At most 10 profiles are listed.
         /// </summary>
         void LoadUsers(UInterface _ui)
         {
@@ -1367,7 +1367,7 @@ namespace Mahjong
                     }
                     _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "usersdelete" + (index + 1), "Delete profile", new Rectangle(700, 500 + (index * 42), 32, 32), "gradient2", "darkgray", false, _deleteList));
                 index++;
-                if (index >= NR_MAX_INTERFACES)
+                if (index >= 10)
                     break;
             }
         }
@@ -1378,8 +1378,8 @@ namespace Mahjong
         public bool LoadTitles(UInterface _ui)
         {
             string path = s_projectPath + Path.DirectorySeparatorChar + "Titles";
-            Rectangle r = new Rectangle(30, NR_MAX_PUZZLES, 220, 50);
-            int index = 0, index1 = 0;
+            Rectangle r = new Rectangle(30, 100, 220, 50);
+            int index = 0, puzzleIndex = 0;
             //for each folder in the given path, load all thumbnails
             foreach (var folder in Directory.GetDirectories(Path.GetFullPath(path)))
             {
@@ -1398,9 +1398,9 @@ namespace Mahjong
                         // The thumbnail atlas texture must exist before LoadGames creates
                         // animations that reference it by the lower-case title.
                         LoadThumbnails(dirName);
-                        // index1 accumulates so puzzle control ids stay unique across titles. The
+                        // puzzleIndex accumulates so puzzle control ids stay unique across titles. The
                         // first title uses 1..n and the next starts at n+1.
-                        index1 += LoadGames(m_uiTitles[index], dirName, index1);
+                        puzzleIndex += LoadGames(m_uiTitles[index], dirName, puzzleIndex);
                         index++;
                     }
                 }
@@ -1416,7 +1416,7 @@ namespace Mahjong
         public int LoadGames(UInterface _ui, string _title, int _index)
         {
             string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
-            Rectangle r = new Rectangle(230, NR_MAX_PUZZLES, 220, 50);
+            Rectangle r = new Rectangle(230, 100, 220, 50);
             int index = 0;
             //for each file in the given path, load all thumbnails
             foreach (string fileName in Directory.GetFiles(Path.GetFullPath(path)))
@@ -1437,44 +1437,44 @@ namespace Mahjong
                         if (System.IO.File.Exists(fileName))
                         {
                             const int cutWidth = 200, cutHeight = 200;
-                            Bitmap _state = new Bitmap(fileName);
-                            int size = NR_MAX_PUZZLES;
+                            Bitmap thbImage = new Bitmap(fileName);
+                            int size = 100;
                             // The atlas cell follows LoadThumbnails' grid of five 200-pixel cells
                             // per row. Thumbnail 7 sits at (400,200) in the atlas and at (980,250)
                             // on screen.
-                            Animation anim = new Animation("puzzleimage" + (index + 1), _title.ToLower(), new Rectangle((index % 5) * cutWidth, (index / 5) * cutHeight, _state.Width, _state.Height));
+                            Animation anim = new Animation("puzzleimage" + (index + 1), _title.ToLower(), new Rectangle((index % 5) * cutWidth, (index / 5) * cutHeight, thbImage.Width, thbImage.Height));
                             m_textureManager.AddAnimation("puzzleimage" + (index + _index + 1), anim);
-                            controlList.Add(new Extras("image", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, _state.Width, _state.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
-                            controlList.Add(new Extras("image", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, _state.Width, _state.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
-                            controlList.Add(new Extras("text", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, _state.Width, _state.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
+                            controlList.Add(new Extras("image", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, thbImage.Width, thbImage.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
+                            controlList.Add(new Extras("image", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, thbImage.Width, thbImage.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
+                            controlList.Add(new Extras("text", "puzzleimage" + (index + _index + 1), new Rectangle(0, 0, thbImage.Width, thbImage.Height), "puzzleimage" + (index + _index + 1), "thick2", "darkgray"));
                             _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "puzzlebutton" + (index + _index + 1), name.ToLower(), r, "thick2", "darkgray", false, controlList));
 
-                            List<Extras> controlList3 = new List<Extras>();
-                            controlList3.Add(new Extras("image", "thumbframe", new Rectangle(0, 0, _state.Width, _state.Height), "thumbframe", "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "puzzlesel" + (index + _index + 1), "puzzlesel" + (index + _index + 1), r, "thick2", "darkgray", false, controlList3));
+                            List<Extras> controlListFrame = new List<Extras>();
+                            controlListFrame.Add(new Extras("image", "thumbframe", new Rectangle(0, 0, thbImage.Width, thbImage.Height), "thumbframe", "thick2", "darkgray"));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "puzzlesel" + (index + _index + 1), "puzzlesel" + (index + _index + 1), r, "thick2", "darkgray", false, controlListFrame));
 
                             List<Extras> _controlListEvents = new List<Extras>();
-                            _controlListEvents.Add(new Extras("text", name.ToLower(), new Rectangle(32, 0, _state.Width, _state.Height), size + "", "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "text", "puzzleimagecut" + (index + _index + 1), size + "", new Rectangle(r.X, r.Y, _state.Width, _state.Height), "thick2", "darkgray", false, _controlListEvents));
+                            _controlListEvents.Add(new Extras("text", name.ToLower(), new Rectangle(32, 0, thbImage.Width, thbImage.Height), size + "", "thick2", "darkgray"));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "text", "puzzleimagecut" + (index + _index + 1), size + "", new Rectangle(r.X, r.Y, thbImage.Width, thbImage.Height), "thick2", "darkgray", false, _controlListEvents));
 
 
                             List<Extras> _controlListEventsTitle = new List<Extras>();
-                            _controlListEventsTitle.Add(new Extras("text", name.ToLower(), new Rectangle(0, 0, NR_MAX_PUZZLES, 30), "puzzletitle" + (index + _index + 1), "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "text", "puzzletitle" + (index + _index + 1), Path.GetFileNameWithoutExtension(fileName), new Rectangle(r.X + 32, r.Y + _state.Height, NR_MAX_PUZZLES, 30), "thick2", "darkgray", false, _controlListEventsTitle));
+                            _controlListEventsTitle.Add(new Extras("text", name.ToLower(), new Rectangle(0, 0, 100, 30), "puzzletitle" + (index + _index + 1), "thick2", "darkgray"));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "text", "puzzletitle" + (index + _index + 1), Path.GetFileNameWithoutExtension(fileName), new Rectangle(r.X + 32, r.Y + thbImage.Height, 100, 30), "thick2", "darkgray", false, _controlListEventsTitle));
 
                             List<Extras> _controlListShape = new List<Extras>();
-                            _controlListShape.Add(new Extras("image", "shape" + ((index % NR_MAX_INTERFACES) + 1), new Rectangle(0, 0, 32, 32), "shape" + ((index % NR_MAX_INTERFACES) + 1), "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "shape" + ((index % NR_MAX_INTERFACES) + 1), "shape" + ((index % NR_MAX_INTERFACES) + 1), new Rectangle(r.X, r.Y, 32, 32), "thick2", "darkgray", false, _controlListShape));
+                            _controlListShape.Add(new Extras("image", "shape" + ((index % 10) + 1), new Rectangle(0, 0, 32, 32), "shape" + ((index % 10) + 1), "thick2", "darkgray"));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "shape" + ((index % 10) + 1), "shape" + ((index % 10) + 1), new Rectangle(r.X, r.Y, 32, 32), "thick2", "darkgray", false, _controlListShape));
 
                             List<Extras> _controlListFame = new List<Extras>();
                             _controlListFame.Add(new Extras("image", "halloffameicon", new Rectangle(0, 0, 32, 32), "halloffameicon", "thick2", "darkgray"));
                             _controlListFame.Add(new Extras("image", "halloffameicon", new Rectangle(0, 0, 32, 32), "halloffameicon", "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "halloffame" + (index + _index + 1), "halloffame" + (index + _index + 1), new Rectangle(r.X, r.Y + _state.Height, 32, 32), "thick2", "darkgray", false, _controlListFame));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "halloffame" + (index + _index + 1), "halloffame" + (index + _index + 1), new Rectangle(r.X, r.Y + thbImage.Height, 32, 32), "thick2", "darkgray", false, _controlListFame));
 
                             List<Extras> _controlListInfo = new List<Extras>();
                             _controlListInfo.Add(new Extras("image", "infoicon", new Rectangle(0, 0, 32, 32), "infoicon", "thick2", "darkgray"));
                             _controlListInfo.Add(new Extras("image", "infoicon", new Rectangle(0, 0, 32, 32), "infoicon", "thick2", "darkgray"));
-                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "info" + (index + 1), "info" + (index + 1), new Rectangle(r.X + _state.Width * 3 / 4, r.Y + _state.Height, 32, 32), "thick2", "darkgray", false, _controlListInfo));
+                            _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "button", "info" + (index + 1), "info" + (index + 1), new Rectangle(r.X + thbImage.Width * 3 / 4, r.Y + thbImage.Height, 32, 32), "thick2", "darkgray", false, _controlListInfo));
 
                             Scores _scores = new Scores("", Path.ChangeExtension(fileName, ".dat"));
                             if (_scores.IsCompletedByUser(m_settings.m_lastUser))
@@ -1482,17 +1482,17 @@ namespace Mahjong
                                 List<Extras> _controlListCompleted = new List<Extras>();
                                 _controlListCompleted.Add(new Extras("image", "completed", new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
                                 _controlListCompleted.Add(new Extras("image", "completed", new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed" + (index + _index + 1), "completed", new Rectangle(r.X + _state.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed" + (index + _index + 1), "completed", new Rectangle(r.X + thbImage.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
                             }
                             if (_scores.UserHasBestScore(m_settings.m_lastUser))
                             {
                                 List<Extras> _controlListBestTime = new List<Extras>();
                                 _controlListBestTime.Add(new Extras("image", "besttime", new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
                                 _controlListBestTime.Add(new Extras("image", "besttime", new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + _state.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + thbImage.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
                             }
 
-                            _state.Dispose();
+                            thbImage.Dispose();
                             r.X += 250;
                             index++;
                         }
@@ -1521,13 +1521,13 @@ namespace Mahjong
                     {
                         if (System.IO.File.Exists(fileName))
                         {
-                            Bitmap _state = new Bitmap(fileName);
+                            Bitmap thbImage = new Bitmap(fileName);
                             System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
                             graphics.DrawImage(
-                                _state,
-                                new Rectangle((index % 5) * 200, (index / 5) * 200, _state.Width, _state.Height));
+                                thbImage,
+                                new Rectangle((index % 5) * 200, (index / 5) * 200, thbImage.Width, thbImage.Height));
                             graphics.Dispose();
-                            _state.Dispose();
+                            thbImage.Dispose();
                             index++;
                         }
                     }
@@ -1535,8 +1535,8 @@ namespace Mahjong
             }
             string combFile = Path.GetFullPath(path) + Path.DirectorySeparatorChar + _title + ".png";
             bitmap.Save(combFile);
-            TextureWrap _state1 = new TextureWrap(m_device, _title.ToLower(), "", combFile);
-            m_textureManager.AddTexture(_title.ToLower(), _state1);
+            TextureWrap texWrap = new TextureWrap(m_device, _title.ToLower(), "", combFile);
+            m_textureManager.AddTexture(_title.ToLower(), texWrap);
         }
         /// <summary>
         /// Rebuilds the per-puzzle completed and best-time badges for the current user, using the
@@ -1545,7 +1545,7 @@ namespace Mahjong
         public int LoadDecorations(UInterface _ui, string _title, int _index)
         {
             string path = s_projectPath + Path.DirectorySeparatorChar + "Titles" + Path.DirectorySeparatorChar + _title;
-            Rectangle r = new Rectangle(230, NR_MAX_PUZZLES, 220, 50);
+            Rectangle r = new Rectangle(230, 100, 220, 50);
             int index = 0;
             //for each file in the given path, load all thumbnails
             foreach (string fileName in Directory.GetFiles(Path.GetFullPath(path)))
@@ -1564,7 +1564,7 @@ namespace Mahjong
 
                         if (System.IO.File.Exists(fileName))
                         {
-                            Bitmap _state = new Bitmap(fileName);
+                            Bitmap thbImage = new Bitmap(fileName);
                             Scores _scores = new Scores("", Path.ChangeExtension(fileName, ".dat"));
                             _ui.RemoveControl("completed" + (index + _index + 1));
                             _ui.RemoveControl("besttime" + (index + _index + 1));
@@ -1573,17 +1573,17 @@ namespace Mahjong
                                 List<Extras> _controlListCompleted = new List<Extras>();
                                 _controlListCompleted.Add(new Extras("image", "completed" + (index + _index + 1), new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
                                 _controlListCompleted.Add(new Extras("image", "completed" + (index + _index + 1), new Rectangle(0, 0, 32, 32), "completed", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed" + (index + _index + 1), "completed", new Rectangle(r.X + _state.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "completed" + (index + _index + 1), "completed", new Rectangle(r.X + thbImage.Width - 32, r.Y, 32, 32), "thick2", "darkgray", false, _controlListCompleted));
                             }
                             if (_scores.UserHasBestScore(m_settings.m_lastUser))
                             {
                                 List<Extras> _controlListBestTime = new List<Extras>();
                                 _controlListBestTime.Add(new Extras("image", "besttime" + (index + _index + 1), new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
                                 _controlListBestTime.Add(new Extras("image", "besttime" + (index + _index + 1), new Rectangle(0, 0, 32, 32), "besttime", "thick2", "darkgray"));
-                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + _state.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
+                                _ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, "image", "besttime" + (index + _index + 1), "besttime", new Rectangle(r.X + thbImage.Width - 64, r.Y, 32, 32), "thick2", "darkgray", false, _controlListBestTime));
                             }
                             
-                            _state.Dispose();
+                            thbImage.Dispose();
                             r.X += 250;
                             index++;
                         }
@@ -1739,9 +1739,9 @@ namespace Mahjong
             
             if (m_settings.GetLastUser().m_music == "On")
             {
-                int _m_musicVolume = -(10000 - NR_MAX_PUZZLES * m_settings.GetLastUser().m_musicVolume);
-                if (_m_musicVolume <= -10000) { _m_musicVolume = -9999; }
-                m_music.Volume = _m_musicVolume;
+                int volume = -(10000 - 100 * m_settings.GetLastUser().m_musicVolume);
+                if (volume <= -10000) { volume = -9999; }
+                m_music.Volume = volume;
                 m_music.Play();
             }
         }
