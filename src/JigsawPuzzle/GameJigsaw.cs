@@ -174,7 +174,7 @@ namespace JigsawPuzzle
 		public void CreatePuzzle(string _filename, Device _device)
 		{
 			Load(_filename);
-			m_cursor = 0;
+			m_cursor = CursorMode.normal;
 
 
 			Size s = GetPosMaxExtents();
@@ -485,9 +485,7 @@ namespace JigsawPuzzle
 
 		public int CountAllPieces()
 		{
-			List<Piece> _list = GetAllPiecesList();
-
-			return _list.Count;
+			return GetAllPiecesList().Count;
 		}
 
 		public void MouseDown(int _x, int _y, MouseButtons _mouseButtons)
@@ -533,11 +531,11 @@ namespace JigsawPuzzle
 
 			if (m_rubberedFloating)
 			{
-				List<Piece> x = new List<Piece>();
-				if (TryToPickPieceAt(_x, _y, ref m_selectedPieces, ref x, false, m_rubberRectangle, true))
+				List<Piece> picked = new List<Piece>();
+				if (TryToPickPieceAt(_x, _y, ref m_selectedPieces, ref picked, false, m_rubberRectangle, true))
 				{
-					m_selectedPieces.AddRange(x);
-					SetAllRubberDepls(x[0]);
+					m_selectedPieces.AddRange(picked);
+					SetAllRubberDepls(picked[0]);
 					return;
 				}
 			}
@@ -1516,12 +1514,12 @@ namespace JigsawPuzzle
 				_blocks = File.ReadAllLines(m_path + m_positionsFileName);
 				int count = 0;
 
-				foreach (String i in _blocks)
+				foreach (String line in _blocks)
 				{
 					// Each line of the positions file holds the orig rectangle, the compact
 					// rectangle, then neighbour indices, then an optional "name=" running to the
 					// end of the line. The line number becomes originalCount.
-					String[] _commands = i.Split(new string[] {" ", "orig=", "compact=", "neighbour=" }, StringSplitOptions.RemoveEmptyEntries);
+					String[] _commands = line.Split(new string[] {" ", "orig=", "compact=", "neighbour=" }, StringSplitOptions.RemoveEmptyEntries);
 					
 					Piece p = new Piece();
 					p.m_orig			= new Rectangle(int.Parse(_commands[0]), int.Parse(_commands[1]), int.Parse(_commands[2]), int.Parse(_commands[3]));
@@ -1544,13 +1542,13 @@ namespace JigsawPuzzle
 					}
 					if (_len != -1)
 					{
-						int _r = i.IndexOf("name=");
+						int _r = line.IndexOf("name=");
 						if (_r != -1)
 						{
 							// The name is the rest of the raw line after "name=", so it may
 							// contain spaces. It is only taken if the split found a token holding
 							// "name=", in any case.
-							string _name = i.Substring(_r + "name=".Length);
+							string _name = line.Substring(_r + "name=".Length);
 							p.m_name = _name;
 						}
 					}
@@ -1654,9 +1652,9 @@ namespace JigsawPuzzle
 			{
 				_blocks = File.ReadAllLines(m_path + m_positionsFileName);
 
-				foreach (String i in _blocks)
+				foreach (String line in _blocks)
 				{
-					String[] _commands = i.Split(new string[] {" ", "orig=", "compact=", "neighbour=" }, StringSplitOptions.RemoveEmptyEntries);
+					String[] _commands = line.Split(new string[] {" ", "orig=", "compact=", "neighbour=" }, StringSplitOptions.RemoveEmptyEntries);
 					
 					Piece p = new Piece();
 					p.m_orig			= new Rectangle(int.Parse(_commands[0]), int.Parse(_commands[1]), int.Parse(_commands[2]), int.Parse(_commands[3]));
@@ -1688,10 +1686,10 @@ namespace JigsawPuzzle
 					}
 					if (_len != -1)
 					{
-						int _r = i.IndexOf("name=");
+						int _r = line.IndexOf("name=");
 						if (_r != -1)
 						{
-							string _name = i.Substring(_r + "name=".Length);
+							string _name = line.Substring(_r + "name=".Length);
 							p.m_name = _name;
 						}
 					}
@@ -1714,11 +1712,11 @@ namespace JigsawPuzzle
 					_blocks = File.ReadAllLines(m_tempPath + m_saveFileName);
 
 					int count = 0;
-					foreach (String i in _blocks)
+					foreach (String line in _blocks)
 					{
-						if (i.Trim() != "")
+						if (line.Trim() != "")
 						{
-							String[] _commands = i.Split(new string[] {" ", ",", "{", "X=", "Y=", "Width=", "Height=", "}", "link="}, StringSplitOptions.RemoveEmptyEntries);
+							String[] _commands = line.Split(new string[] {" ", ",", "{", "X=", "Y=", "Width=", "Height=", "}", "link="}, StringSplitOptions.RemoveEmptyEntries);
 
 							// The line index of a save file is the piece's originalCount, because
 							// SaveAs writes lines in that order.
@@ -1845,21 +1843,21 @@ namespace JigsawPuzzle
 			if (m_scores != null)
 				m_scores.Save(m_tempPath, Path.ChangeExtension(m_imageFileName, ".dat"));
 
-			List<Piece>		PIECES = GetAllPiecesList();
+			List<Piece>		pieces = GetAllPiecesList();
 
 			List<string>	_strListToSave = new List<string>();
 
 			// z-order is the position in GetAllPiecesList: selection first, then loose pieces,
 			// then trays, with group members listed right after their head.
-			for (int i=0; i<PIECES.Count; i++)
-				PIECES[i].m_zorder = i;
+			for (int i=0; i<pieces.Count; i++)
+				pieces[i].m_zorder = i;
 
 			// Lines are written in ascending originalCount, so line k always describes piece k.
 			// Load depends on this.
-			for (int k=0; k<PIECES.Count; k++)
-				for (int i=0; i<PIECES.Count; i++)
+			for (int k=0; k<pieces.Count; k++)
+				for (int i=0; i<pieces.Count; i++)
 				{
-					Piece p = PIECES[i];
+					Piece p = pieces[i];
 					if (p.m_originalCount == k)
 					{
 						string	_links = "";
@@ -2063,13 +2061,13 @@ namespace JigsawPuzzle
 			_lst.Add(m_path + Path.ChangeExtension(m_imageFileName, ".orig"));
 			_lst.Add(m_path + Path.ChangeExtension(m_imageFileName, ".thb"));
 
-			string _localName2 = Path.ChangeExtension(m_imageFileName, ".inf");
-			if (File.Exists(m_path + _localName2))
-				_lst.Add(m_path + _localName2);
+			string _infFileName = Path.ChangeExtension(m_imageFileName, ".inf");
+			if (File.Exists(m_path + _infFileName))
+				_lst.Add(m_path + _infFileName);
 
-			string _localName1 = Path.ChangeExtension(m_imageFileName, ".dat");
-			if (File.Exists(m_tempPath + _localName1))
-				_lst.Add(m_tempPath + _localName1);
+			string _datFileName = Path.ChangeExtension(m_imageFileName, ".dat");
+			if (File.Exists(m_tempPath + _datFileName))
+				_lst.Add(m_tempPath + _datFileName);
 
 			_lst.Add(m_tempPath + m_traysFileName);
 			_lst.Add(m_tempPath + m_saveFileName);
@@ -2156,28 +2154,28 @@ namespace JigsawPuzzle
 		{
 			if (m_autosolveSlidingStep > 0)
 			{
-				Piece m_autosolvePiece = m_autosolvePiece0;
-				Piece m_expectedPiece = m_autosolvePiece1;
+				Piece autosolvePiece = m_autosolvePiece0;
+				Piece expectedPiece = m_autosolvePiece1;
 
 				if (m_autosolveSlidingStep > 1)
 				{
 					// Steps 5 to 2 each halve the gap to the solved offset from the anchor piece.
 					// The last step places the piece exactly and joins the groups.
-					m_expectedPiece.m_onscreen.X = (m_autosolvePiece.m_onscreen.X + (m_expectedPiece.m_orig.X - m_autosolvePiece.m_orig.X) + m_expectedPiece.m_onscreen.X)/2;
-					m_expectedPiece.m_onscreen.Y = (m_autosolvePiece.m_onscreen.Y + (m_expectedPiece.m_orig.Y - m_autosolvePiece.m_orig.Y) + m_expectedPiece.m_onscreen.Y)/2;
+					expectedPiece.m_onscreen.X = (autosolvePiece.m_onscreen.X + (expectedPiece.m_orig.X - autosolvePiece.m_orig.X) + expectedPiece.m_onscreen.X)/2;
+					expectedPiece.m_onscreen.Y = (autosolvePiece.m_onscreen.Y + (expectedPiece.m_orig.Y - autosolvePiece.m_orig.Y) + expectedPiece.m_onscreen.Y)/2;
 				}
 				else
 				{
-					m_expectedPiece.m_onscreen.X = m_autosolvePiece.m_onscreen.X + (m_expectedPiece.m_orig.X - m_autosolvePiece.m_orig.X);
-					m_expectedPiece.m_onscreen.Y = m_autosolvePiece.m_onscreen.Y + (m_expectedPiece.m_orig.Y - m_autosolvePiece.m_orig.Y);
+					expectedPiece.m_onscreen.X = autosolvePiece.m_onscreen.X + (expectedPiece.m_orig.X - autosolvePiece.m_orig.X);
+					expectedPiece.m_onscreen.Y = autosolvePiece.m_onscreen.Y + (expectedPiece.m_orig.Y - autosolvePiece.m_orig.Y);
 
-					Connect(m_autosolvePiece, m_expectedPiece, ref m_pieces);
+					Connect(autosolvePiece, expectedPiece, ref m_pieces);
 					List<Piece> li = new List<Piece>();
-					li.Add(m_autosolvePiece);
+					li.Add(autosolvePiece);
 					ArrangeJigsawPuzzlePieces.RefreshPiecesWithLinks(ref li);
 				}
 				List<Piece> ll = new List<Piece>();
-				ll.Add(m_expectedPiece);
+				ll.Add(expectedPiece);
 				ArrangeJigsawPuzzlePieces.RefreshPiecesWithLinks(ref ll);
 				m_autosolveSlidingStep--;
 			}
