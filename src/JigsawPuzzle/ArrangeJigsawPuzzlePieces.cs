@@ -146,24 +146,24 @@ namespace JigsawPuzzle
 
 			if (_piecesOrig == null)
 			{
-				rslt[0] = rslt[1] = rslt[2] = 0;
+				rslt[CountPieces_ALL] = rslt[CountPieces_LINKED] = rslt[CountPieces_UNLINKED] = 0;
 				return rslt;
 			}
             for (int i = 0; i < _piecesOrig.Count; i++)
             {
                 Piece p = _piecesOrig[i];
-                rslt[0]++;
+                rslt[CountPieces_ALL]++;
 
 				if (p.m_linked.Count > 0)
 				{
                     // A group counts its owner plus each linked piece, while the first entry
                     // counts only list entries, so the linked and unlinked counts need not add up
                     // to it.
-                    rslt[1] += p.m_linked.Count+1;
+                    rslt[CountPieces_LINKED] += p.m_linked.Count+1;
 				}
 				else
 				{
-                    rslt[2]++;
+                    rslt[CountPieces_UNLINKED]++;
 				}
 
             }
@@ -198,7 +198,7 @@ namespace JigsawPuzzle
             
             d = (int)System.Math.Sqrt(unlinked.Count+n_hole);
 
-             n_x = (int)(unlinked.Count + n_hole - 1) / d + 1;
+             n_x = (unlinked.Count + n_hole - 1) / d + 1;
 
 
             int xd = _box.Width / (d + 1);
@@ -271,12 +271,12 @@ namespace JigsawPuzzle
 				// Both loops step 10 pixels; each piece takes the first cell that meets none of
 				// the pieces already placed before it, and if none is free it keeps the last cell
 				// tried.
-				for (int y = 0; y < _box.Width && !placed; y+=10)
+				for (int x = 0; x < _box.Width && !placed; x+=10)
 				{
-					for (int x = 0; x < _box.Height && !placed; x+=10)
+					for (int y = 0; y < _box.Height && !placed; y+=10)
 					{
-						p.m_onscreen.X = y + _box.X;
-						p.m_onscreen.Y = x + _box.Y;
+						p.m_onscreen.X = x + _box.X;
+						p.m_onscreen.Y = y + _box.Y;
 						bool overlaps = false;
 						for (int j = 0; j < i; j++)
 						{

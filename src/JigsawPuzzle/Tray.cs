@@ -72,7 +72,7 @@ namespace JigsawPuzzle
     
     private bool m_isMinimized = false;
     private bool m_isMaximized = false;
-    Rectangle[] m_buttons = new Rectangle[13];
+    Rectangle[] m_buttons = new Rectangle[Buttons.count];
     
     public static DXGameBase.TextureManager m_textureManager;
     public static DXGameBase.FontManager m_fontManager;
@@ -402,14 +402,14 @@ namespace JigsawPuzzle
       int w = m_onscreen.Width;
       int h = m_onscreen.Height;
       int Rx = TLx + w - buttonWidth;
-      int y;
+      int b;
 
-      for (y = 0; y < Buttons.count; y++)
+      for (b = 0; b < Buttons.count; b++)
       {
-        m_buttons[y].X = m_buttons[Buttons.content].X;
-        m_buttons[y].Y = m_buttons[Buttons.content].Y;
-        m_buttons[y].Width = buttonWidth;
-        m_buttons[y].Height = buttonHeight;
+        m_buttons[b].X = m_buttons[Buttons.content].X;
+        m_buttons[b].Y = m_buttons[Buttons.content].Y;
+        m_buttons[b].Width = buttonWidth;
+        m_buttons[b].Height = buttonHeight;
       }
 
       m_buttons[Buttons.content].X = TLx+m_draggableMarginWidth + 36;

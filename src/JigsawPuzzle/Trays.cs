@@ -148,7 +148,7 @@ namespace JigsawPuzzle
 
 			// Tray names are the count plus one, so after a removal a new tray can take the same
 			// name as one still open.
-			Tray _tray = new Tray( (m_trays.Count+1).ToString(), new Rectangle( m_trayNewPosX, m_trayNewPosY, 300, 200 ), ref m_textureManager, ref m_fontManager, ref m_colourManager, m_textsManager, m_path, m_sx, m_sy );
+			Tray _tray = new Tray( (m_trays.Count+1).ToString(), new Rectangle( m_trayNewPosX, m_trayNewPosY, Tray.s_normalWidth, Tray.s_normalHeight ), ref m_textureManager, ref m_fontManager, ref m_colourManager, m_textsManager, m_path, m_sx, m_sy );
 
 			m_trays.Add( _tray );
 		}
@@ -222,7 +222,7 @@ namespace JigsawPuzzle
 					//----------------
 					// click ?
 
-					if ( whatIs == (int)Tray.SelectType.TRAY_CLICKED )
+					if ( whatIs == Tray.SelectType.TRAY_CLICKED )
 					{						
 						// If no piece is picked from the tray, the tray is kept as the rubber-band
 						// target so a selection box can start inside it.
@@ -275,7 +275,7 @@ namespace JigsawPuzzle
 
 			bool catched = false;
 
-			GameJigsaw.s_playPuzzle.SetCursor(0);
+			GameJigsaw.s_playPuzzle.SetCursor(GameJigsaw.CursorMode.normal);
 
 			// corkboard presente
 			if ( m_uiPicture != null && m_uiPicture.m_visible == true && m_uiPicture.m_closing == false )
