@@ -314,7 +314,7 @@ namespace JigsawPuzzle
 					LoadUsers(m_uiUserName);
 				}
 
-				SoundPlayer.SoundInit(s_projectPath, ((m_settings.GetLastUser().m_sound == "On") ? 1 : 0) == 1, m_settings.GetLastUser().m_soundVolume);
+				SoundPlayer.SoundInit(s_projectPath, m_settings.GetLastUser().m_sound == "On", m_settings.GetLastUser().m_soundVolume);
 
 				if(m_liteVersion == false)
 				{
@@ -643,8 +643,8 @@ namespace JigsawPuzzle
 		{
 			// Four pixels are added to each client dimension before the scale is derived. A
 			// 1276x1020 client therefore maps to exactly 1280x1024, giving a scale of 1.0.
-			m_width = (int)_width + 4;
-			m_height = (int)_height + 4;
+			m_width = _width + 4;
+			m_height = _height + 4;
 
 			m_sx = (float)m_width / (float)m_refWidth;
 			m_sy = (float)m_height / (float)m_refHeight;
@@ -743,15 +743,15 @@ namespace JigsawPuzzle
 
 		public void MouseDown(object sender, MouseEventArgs e)
 		{
-			int intValue;
+			int volume;
 			// Converts screen pixels to reference coordinates by dividing by the scale. At m_sx =
 			// 1.5, a click at x = 300 lands at reference x = 200. The Bkg pair is the same
 			// conversion for the 1024x768 space used by the menu and the title bar.
-			int posX = (int)((float)e.X / (float)m_sx);
-			int posY = (int)((float)e.Y / (float)m_sy);
+			int posX = (int)((float)e.X / m_sx);
+			int posY = (int)((float)e.Y / m_sy);
 
-			int posBkgX = (int)((float)e.X / (float)m_sxBkg);
-			int posBkgY = (int)((float)e.Y / (float)m_syBkg);
+			int posBkgX = (int)((float)e.X / m_sxBkg);
+			int posBkgY = (int)((float)e.Y / m_syBkg);
 
 			// While the demo screen is up, every click is swallowed. Only the first click opens
 			// the purchase page, because m_appDemoClosed latches after it.
@@ -905,16 +905,16 @@ namespace JigsawPuzzle
 				// -(10000 - 7500) = -2500 and 0 gives -10000. The value is only pushed while music
 				// is playing, so a stopped track keeps its old volume until PlayMusic or OKOptions
 				// sets it again.
-				intValue = -(10000 - (100 * m_settings.GetLastUser().m_musicVolume));
+				volume = -(10000 - (100 * m_settings.GetLastUser().m_musicVolume));
 
 				if(m_music != null && m_music.Playing == true)
 				{
 					// At slider 0 the value would be exactly -10000. It is held at -9999 so the
 					// track stays just above the silent floor.
-					if(intValue <= -10000)
-						intValue = -9999;
+					if(volume <= -10000)
+						volume = -9999;
 
-					m_music.Volume = intValue;
+					m_music.Volume = volume;
 				}
 
 				if(m_movable == false)
@@ -1018,7 +1018,7 @@ namespace JigsawPuzzle
 
 							// The sound checkbox is ticked when sound is Off. InitUserSettings
 							// uses the same inverted meaning.
-							m_uiOptions.SetCheckbox("sound", ((m_settings.GetLastUser().m_sound == "On") ? 0 : 1) == 1);
+							m_uiOptions.SetCheckbox("sound", m_settings.GetLastUser().m_sound != "On");
 							m_uiOptions.m_controlPressed = null;
 
 							return;
@@ -1040,7 +1040,7 @@ namespace JigsawPuzzle
 									m_music.Play();
 								}
 
-								m_uiOptions.SetCheckbox("music", ((m_settings.GetLastUser().m_music == "On") ? 0 : 1) == 1);
+								m_uiOptions.SetCheckbox("music", m_settings.GetLastUser().m_music != "On");
 							}
 
 							m_uiOptions.m_controlPressed = null;
@@ -1379,7 +1379,7 @@ namespace JigsawPuzzle
 								SoundPlayer.PlaySound("open.wav");
 								m_uiImageManagerBack.Show();
 								m_uiTitleBar.SetControlText("titlebartext", s_programTitle + " " + s_version);
-								GameJigsaw.s_playPuzzle.SetCursor(0);
+								GameJigsaw.s_playPuzzle.SetCursor(GameJigsaw.CursorMode.normal);
 								ShowTitleInterface(GetActiveTitle());
 							}
 							else
@@ -1444,8 +1444,8 @@ namespace JigsawPuzzle
 
 						case "info":
 						{
-							string title = jigsaw.m_imageFileName;
-							FileDescription fileDesc = new FileDescription(s_projectPath, Path.ChangeExtension(title, ".inf"));
+							string imageFileName = jigsaw.m_imageFileName;
+							FileDescription fileDesc = new FileDescription(s_projectPath, Path.ChangeExtension(imageFileName, ".inf"));
 
 							if(fileDesc != null)
 							{
@@ -1734,11 +1734,11 @@ namespace JigsawPuzzle
 
 		public void MouseUp(object sender, MouseEventArgs e)
 		{
-			int posX = (int)((float)e.X / (float)m_sx);
-			int posY = (int)((float)e.Y / (float)m_sy);
+			int posX = (int)((float)e.X / m_sx);
+			int posY = (int)((float)e.Y / m_sy);
 
-			int posBkgX = (int)((float)e.X / (float)m_sxBkg);
-			int posBkgY = (int)((float)e.Y / (float)m_syBkg);
+			int posBkgX = (int)((float)e.X / m_sxBkg);
+			int posBkgY = (int)((float)e.Y / m_syBkg);
 
 			if(m_uiTitleButtons != null && m_uiTitleButtons.m_visible == true)
 				m_uiTitleButtons.MouseUp(posX, posY);
@@ -1849,11 +1849,11 @@ namespace JigsawPuzzle
 			m_mousePosX = e.X;
 			m_mousePosY = e.Y;
 
-			int posX = (int)((float)e.X / (float)m_sx);
-			int posY = (int)((float)e.Y / (float)m_sy);
+			int posX = (int)((float)e.X / m_sx);
+			int posY = (int)((float)e.Y / m_sy);
 
-			int posBkgX = (int)((float)e.X / (float)m_sxBkg);
-			int posBkgY = (int)((float)e.Y / (float)m_syBkg);
+			int posBkgX = (int)((float)e.X / m_sxBkg);
+			int posBkgY = (int)((float)e.Y / m_syBkg);
 
 			// Move handlers return as soon as one screen handles the move. Only the topmost
 			// interested screen sees it.
@@ -1905,14 +1905,14 @@ namespace JigsawPuzzle
 
 					// Same volume mapping while a slider is dragged. It only runs for left-button
 					// moves that the options screen reports as handled.
-					int intValue = -(10000 - (100 * m_settings.GetLastUser().m_musicVolume));
+					int volume = -(10000 - (100 * m_settings.GetLastUser().m_musicVolume));
 
 					if(m_music != null && m_music.Playing == true)
 					{
-						if(intValue < -10000)
-							intValue = -9999;
+						if(volume < -10000)
+							volume = -9999;
 
-						m_music.Volume = intValue;
+						m_music.Volume = volume;
 					}
 				}
 
@@ -2002,12 +2002,11 @@ namespace JigsawPuzzle
 
 			if(jigsaw.m_visible == true && m_isScreenSaver == false)
 			{
-				// NR_MAX_INTERFACES is 10 and serves here as the two-digit threshold. For example,
-				// 1 h 5 min 7 s shows as "1h 05:07".
+				// For example, 1 h 5 min 7 s shows as "1h 05:07".
 				m_uiGame.SetControlText("timer1",
 					(timer.Hours > 0 ? timer.Hours + "h " : "") +
-					(timer.Minutes < NR_MAX_INTERFACES ? "0" + timer.Minutes : timer.Minutes.ToString()) + ":" +
-					(timer.Seconds < NR_MAX_INTERFACES ? "0" + timer.Seconds : timer.Seconds.ToString()));
+					(timer.Minutes < 10 ? "0" + timer.Minutes : timer.Minutes.ToString()) + ":" +
+					(timer.Seconds < 10 ? "0" + timer.Seconds : timer.Seconds.ToString()));
 
 				m_uiGame.SetControlText("pieces1",
 					jigsaw.m_countConnectedPieces + "/" + jigsaw.m_countPieces);
@@ -2599,7 +2598,7 @@ namespace JigsawPuzzle
 							txtCutExtras.Add(new Extras("text", title.ToLower(), new Rectangle(0, 0, 100, 30), "" + pointsOffset, "thick2", "lightgray"));
 
 							_ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, 
-								"text", "puzzleimagecut" + (positions + _index + 1), "" + pointsOffset, new Rectangle(rect.X + c_titleBarOffset, rect.Y + rect.Height - c_titleBarOffset, 100, 30), "thick2", "darkgreen", false,
+								"text", "puzzleimagecut" + (positions + _index + 1), "" + pointsOffset, new Rectangle(rect.X + 32, rect.Y + rect.Height - 32, 100, 30), "thick2", "darkgreen", false,
 								txtCutExtras));
 
 							List<Extras> txtTitleExtras = new List<Extras>();
@@ -2620,7 +2619,7 @@ namespace JigsawPuzzle
 							cutExtras.Add(new Extras("image", cutShape, new Rectangle(0, 0, 32, 32), cutShape, "font1", "darkgray"));
 
 							_ui.AddControl(new ControlText(m_textureManager, m_fontManager, m_colourManager, m_textsManager, 
-								"image", cutShape, cutShape, new Rectangle(rect.X, rect.Y + rect.Height - c_titleBarOffset, 32, 32), "thick2", "darkgray", false,
+								"image", cutShape, cutShape, new Rectangle(rect.X, rect.Y + rect.Height - 32, 32, 32), "thick2", "darkgray", false,
 								cutExtras));
 
 							List<Extras> infoHallExtras = new List<Extras>();
@@ -2729,7 +2728,7 @@ namespace JigsawPuzzle
 					if(str != Tooltip.s_tooltipString)
 					{
 						Tooltip.s_tooltipStartCount = 0;
-						Tooltip.s_tooltipEndCount = 40;
+						Tooltip.s_tooltipEndCount = Tooltip.s_tooltipThreshold;
 					}
 					else
 					{
@@ -2769,8 +2768,8 @@ namespace JigsawPuzzle
 
 		private void GameMaximize()
 		{
-			// Toggles full screen. The game controls move up 32 when the title bar hides and down
-			// by c_titleBarOffset (also 32) when it shows, so the bar never covers them.
+			// Toggles full screen. The game controls move up by c_titleBarOffset when the title bar
+			// hides and back down when it shows, so the bar never covers them.
 			m_fullScreen = !m_fullScreen;
 
 			if(m_fullScreen == true)
@@ -2780,12 +2779,12 @@ namespace JigsawPuzzle
 
 				m_uiTitleBar.m_visible = false;
 
-				m_uiGame.MoveControl("skin1", 0, -32);
-				m_uiGame.MoveControl("timer1", 0, -32);
-				m_uiGame.MoveControl("pieces1", 0, -32);
-				m_uiGame.MoveControl("info", 0, -32);
-				m_uiGame.MoveControl("halloffame", 0, -32);
-				m_uiGame.MoveControl("credits", 0, -32);
+				m_uiGame.MoveControl("skin1", 0, -c_titleBarOffset);
+				m_uiGame.MoveControl("timer1", 0, -c_titleBarOffset);
+				m_uiGame.MoveControl("pieces1", 0, -c_titleBarOffset);
+				m_uiGame.MoveControl("info", 0, -c_titleBarOffset);
+				m_uiGame.MoveControl("halloffame", 0, -c_titleBarOffset);
+				m_uiGame.MoveControl("credits", 0, -c_titleBarOffset);
 			}
 			else
 			{
@@ -2841,7 +2840,7 @@ namespace JigsawPuzzle
 
 			for(int i=0; i<NR_MAX_INTERFACES; i++)
 			{
-				bool visible = ((i == _index) ? 1 : 0) == 1;
+				bool visible = i == _index;
 
 				if(visible == true)
 				{
@@ -2868,15 +2867,14 @@ namespace JigsawPuzzle
 		private int GetActiveTitle()
 		{
 			// Returns the first checked title, or 0 when none is checked.
-			int a, i;
+			int i;
 
-			for(a=0; a<NR_MAX_INTERFACES; a++)
+			for(i=0; i<NR_MAX_INTERFACES; i++)
 			{
 				foreach(ControlText control in m_uiImageManager.m_controls)
 				{
-					if(control.m_controlID == ("title" + (a+1)) && control.m_checked == true)
+					if(control.m_controlID == ("title" + (i+1)) && control.m_checked == true)
 					{
-						i = a;
 						return(i);
 					}
 				}
@@ -3022,9 +3020,7 @@ namespace JigsawPuzzle
 
 		private int CountImages(int index)
 		{
-			int imgs = m_uiTitles[index].GetImagesCount("puzzlebutton");
-
-			return( imgs );
+			return( m_uiTitles[index].GetImagesCount("puzzlebutton") );
 		}
 
 
@@ -3421,7 +3417,7 @@ namespace JigsawPuzzle
 					if(fileDesc != null)
 						jigsaw.m_trays.m_uiPicture.SetControlText("thumbnailpicture1", fileDesc.m_title);
 
-					bool forceThumbnail = ((m_settings.GetLastUser().m_thumbnailImage == "On") ? 1 : 0) == 1;
+					bool forceThumbnail = m_settings.GetLastUser().m_thumbnailImage == "On";
 
 					if(forceThumbnail == true)
 						jigsaw.ShowPicture();
@@ -3562,7 +3558,7 @@ namespace JigsawPuzzle
 			m_uiGame.m_visible = true;
 			jigsaw.m_visible = true;
 
-			bool forceThumbnail = ((m_settings.GetLastUser().m_thumbnailImage == "On") ? 1 : 0) == 1;
+			bool forceThumbnail = m_settings.GetLastUser().m_thumbnailImage == "On";
 
 			if(forceThumbnail == true)
 				jigsaw.ShowPicture();
@@ -3572,12 +3568,12 @@ namespace JigsawPuzzle
 		/***************************************/
 
 
-		private int GetSelectedPuzzle(int k)
+		private int GetSelectedPuzzle(int _title)
 		{
 			// Only the first 100 selection frames are checked. The result falls back to 0.
 			for(int j=0; j< 100; j++)
 			{
-				if (m_uiTitles[k].GetControlVisible("puzzleselection" + (j + 1)) == true)
+				if (m_uiTitles[_title].GetControlVisible("puzzleselection" + (j + 1)) == true)
 					return (j);
 			}
 
