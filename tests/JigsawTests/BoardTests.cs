@@ -9,7 +9,7 @@ using JigsawPuzzle;
 using Xunit;
 
 /// <summary>
-/// Issue 5: playing a puzzle.
+/// Playing a puzzle.
 /// </summary>
 public class BoardTests
 {

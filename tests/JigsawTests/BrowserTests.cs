@@ -5,7 +5,7 @@ using DXGameBase;
 using Xunit;
 
 /// <summary>
-/// Issue 4: the puzzle browser.
+/// The puzzle browser.
 /// </summary>
 public class BrowserTests
 {

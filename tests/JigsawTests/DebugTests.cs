@@ -9,7 +9,7 @@ using JigsawPuzzle;
 using Xunit;
 
 /// <summary>
-/// Issue 9: the author's debug keys, on when a folder named C:\Work.svn is in the working folder.
+/// The author's debug keys, on when a folder named C:\Work.svn is in the working folder.
 /// </summary>
 public class DebugTests
 {

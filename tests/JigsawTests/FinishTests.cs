@@ -9,7 +9,7 @@ using JigsawPuzzle;
 using Xunit;
 
 /// <summary>
-/// Issue 7: finishing, the hall of fame, the demo's prompt and exit screen, the shop links and the gift.
+/// Finishing, the hall of fame, the demo's prompt and exit screen, the shop links and the gift.
 /// </summary>
 public class FinishTests
 {

@@ -9,7 +9,7 @@ using JigsawPuzzle;
 using Xunit;
 
 /// <summary>
-/// Issue 8: options, help, credits, the window, tooltips and keys.
+/// Options, help, credits, the window, tooltips and keys.
 /// </summary>
 public class OptionsTests
 {

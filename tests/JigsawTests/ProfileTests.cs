@@ -5,7 +5,7 @@ using DXGameBase;
 using Xunit;
 
 /// <summary>
-/// Issue 3: the profile screen.
+/// The profile screen.
 /// </summary>
 public class ProfileTests
 {

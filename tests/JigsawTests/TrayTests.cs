@@ -7,7 +7,7 @@ using JigsawPuzzle;
 using Xunit;
 
 /// <summary>
-/// Issue 6: trays, on the twelve-piece puzzle.
+/// Trays, on the twelve-piece puzzle.
 /// </summary>
 public class TrayTests
 {
