@@ -13,19 +13,19 @@ namespace DXGameBase
 
 		public static void TreatException ( Exception _e, string _s )
 		{
-				string m_message = "";
+				string message = "";
 				while ( _e != null )
 				{
-					m_message += ( _e.Message );
-					m_message += ("\n" + _e.Source);
-					m_message += ("\n" + _e.StackTrace);
-					m_message += ("\n" + _e.TargetSite);
-					m_message += ("\n" + _e.Data.ToString());
-					m_message += ("\n" + _e.ToString());
-					m_message += ("\n" + _e.StackTrace);
+					message += ( _e.Message );
+					message += ("\n" + _e.Source);
+					message += ("\n" + _e.StackTrace);
+					message += ("\n" + _e.TargetSite);
+					message += ("\n" + _e.Data.ToString());
+					message += ("\n" + _e.ToString());
+					message += ("\n" + _e.StackTrace);
 					_e = _e.InnerException;
 				}
-				MessageBox.Show ( m_message, _s );
+				MessageBox.Show ( message, _s );
 		}
 
 	}

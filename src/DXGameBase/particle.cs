@@ -22,9 +22,9 @@ namespace DXGameBase
         private Particle(int _x, int _y, int _drift, double _maxXshock, double _maxYshock, double _G
                         , double _attenuation )
 		{
-			Point m_pt = CreateRandomPoint ( _x, _y, _drift );
-			m_x = m_pt.X;
-			m_y = m_pt.Y;
+			Point pt = CreateRandomPoint ( _x, _y, _drift );
+			m_x = pt.X;
+			m_y = pt.Y;
 			m_colour = RandomColor ();
 			// The initial velocity on each axis is uniform in the range [-shock, +shock).
 			m_vx = CreateRandomFloat ( _maxXshock );
@@ -53,9 +53,9 @@ namespace DXGameBase
 			// particle1 to particle8.
 			if ( m_animCount > 10 )
 			{
-	            Animation m_anim = _textureManager.GetAnimation ( "particle" + ( m_animCount % 8 + 1 ) );
-		        TextureWrap m_texture = _textureManager.GetTexture ( m_anim.m_textureID );
-		        m_anim.Draw ( _g, m_texture.m_texture, (int)( m_x ), (int)( m_y ), Color.White );
+	            Animation anim = _textureManager.GetAnimation ( "particle" + ( m_animCount % 8 + 1 ) );
+		        TextureWrap texture = _textureManager.GetTexture ( anim.m_textureID );
+		        anim.Draw ( _g, texture.m_texture, (int)( m_x ), (int)( m_y ), Color.White );
 			}
 		}
 
@@ -75,8 +75,8 @@ namespace DXGameBase
 
 		private static Point CreateRandomPoint ( int _x, int _y, int _drift )
 		{
-			PointF m_pt = CreateRandomPoint ( (double)_x, (double)_y, (double)_drift );
-			return new Point ( (int)m_pt.X, (int)m_pt.Y );
+			PointF pt = CreateRandomPoint ( (double)_x, (double)_y, (double)_drift );
+			return new Point ( (int)pt.X, (int)pt.Y );
 		}
 		
 		private static double CreateRandomDouble ( double _drift )
@@ -99,10 +99,10 @@ namespace DXGameBase
 		
 		private static Brush GetRandomBrush ( )
 		{
-			Brush m_brush;
-			m_brush = new System.Drawing.Drawing2D.LinearGradientBrush ( CreateRandomPoint ( 0, 0, 10 ),
+			Brush brush;
+			brush = new System.Drawing.Drawing2D.LinearGradientBrush ( CreateRandomPoint ( 0, 0, 10 ),
 			                                                            CreateRandomPoint ( 20, 20, 10 ), RandomColor (), RandomColor () );
-			return m_brush;
+			return brush;
 		}
 		
 		private static Color RandomColor ()
@@ -116,9 +116,9 @@ namespace DXGameBase
 		
 		private static Brush GetBrush ( Color _c )
 		{
-			Brush m_brush;
-			m_brush = new System.Drawing.SolidBrush ( _c );
-			return m_brush;
+			Brush brush;
+			brush = new System.Drawing.SolidBrush ( _c );
+			return brush;
 		}
 		
 		/// <summary>
@@ -127,17 +127,17 @@ namespace DXGameBase
 		/// </summary>
 		private static void CleanupObjectsOutside()
 		{
-			bool m_cleaned;
-			m_cleaned = true;
-			while ( m_cleaned )
+			bool cleaned;
+			cleaned = true;
+			while ( cleaned )
 			{
-				m_cleaned = false;
+				cleaned = false;
 				for ( int i = 0; i < s_particles.Count ; i++ )
 					{
 						if ( s_particles[ i ] != null )
 						if ( s_particles[ i ].m_outsider )
 						{
-							m_cleaned = true;
+							cleaned = true;
 							s_particles.RemoveAt ( i );
 							break;
 						}
@@ -160,20 +160,20 @@ namespace DXGameBase
 		/// </summary>
 		internal static void Paint ( TempGraphics _g, TextureManager _textureManager, Rectangle _bounds )
 		{
-			Rectangle m_bounds = _bounds;
+			Rectangle bounds = _bounds;
 			
-			List<Particle> m_newList = new List<Particle> ();
+			List<Particle> newList = new List<Particle> ();
 			for ( int i = 0; i < s_particles.Count ; i++ )
 			{
-				m_newList.Add ( s_particles[ i ] );
+				newList.Add ( s_particles[ i ] );
 			}
 
-			for ( int i = 0; i < m_newList.Count ; i++ )
+			for ( int i = 0; i < newList.Count ; i++ )
 			{
-				if ( m_newList[ i ] != null )
+				if ( newList[ i ] != null )
 				{
-				m_newList[ i ].Move ( m_bounds );
-				m_newList[ i ].Draw ( _g, _textureManager );
+				newList[ i ].Move ( bounds );
+				newList[ i ].Draw ( _g, _textureManager );
 				}
 			}
 			

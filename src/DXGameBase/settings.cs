@@ -45,65 +45,65 @@ namespace DXGameBase
 			{
 				if ( File.Exists ( _path + _fileName ) )
 				{
-					string[] m_lines = File.ReadAllLines ( _path + _fileName );
-					foreach (string line in m_lines)
+					string[] lines = File.ReadAllLines ( _path + _fileName );
+					foreach (string line in lines)
 					{
 						string l = line.Trim ();
 						// Split() with no arguments splits on any whitespace. Runs of spaces
 						// inside a name collapse to a single space when the tokens are rejoined.
-						string[] m_tokens = l.Split ();
+						string[] tokens = l.Split ();
 						if (l.Length >= 1 && l.Substring ( 0, 1 ) != "#")
 						{
 							// A line with fewer than 14 tokens, a non-numeric field or a duplicate
 							// name throws. The catch then adds a default "user" unless one was read,
 							// and users parsed before the bad line are kept.
-							int m_lastLevel = Int32.Parse ( m_tokens[ 8 ] );
-							int m_colorSelected = Int32.Parse ( m_tokens[ 9 ] );
-							int m_patternSelected = Int32.Parse ( m_tokens[ 10 ] );
-							int m_snapDistance = Int32.Parse ( m_tokens[ 11 ] );
-							int m_soundVolume = Int32.Parse ( m_tokens[ 12 ] );
-							int m_musicVolume = Int32.Parse ( m_tokens[ 13 ] );
+							int lastLevel = Int32.Parse ( tokens[ 8 ] );
+							int colorSelected = Int32.Parse ( tokens[ 9 ] );
+							int patternSelected = Int32.Parse ( tokens[ 10 ] );
+							int snapDistance = Int32.Parse ( tokens[ 11 ] );
+							int soundVolume = Int32.Parse ( tokens[ 12 ] );
+							int musicVolume = Int32.Parse ( tokens[ 13 ] );
 							
-							User m_user = new User ();
+							User user = new User ();
 							
-							string m_userName = "";
-							for ( int i = 14 ; i < m_tokens.Length ; i ++ )
+							string userName = "";
+							for ( int i = 14 ; i < tokens.Length ; i ++ )
 							{
-								m_userName += m_tokens[ i ];
-								if ( i < m_tokens.Length-1 )
-								m_userName += " ";
+								userName += tokens[ i ];
+								if ( i < tokens.Length-1 )
+								userName += " ";
 							}
 							
-							m_user.m_userName = m_userName;
-							m_user.m_lastLevel = m_lastLevel;
-							m_user.m_colorSelected = m_colorSelected;
-							m_user.m_patternSelected = m_patternSelected;
-							m_user.m_snapDistance = m_snapDistance;
-							m_user.m_soundVolume = m_soundVolume;
-							m_user.m_musicVolume = m_musicVolume;
+							user.m_userName = userName;
+							user.m_lastLevel = lastLevel;
+							user.m_colorSelected = colorSelected;
+							user.m_patternSelected = patternSelected;
+							user.m_snapDistance = snapDistance;
+							user.m_soundVolume = soundVolume;
+							user.m_musicVolume = musicVolume;
 							
-							m_user.m_music = m_tokens[ 0 ];
-							m_user.m_sound = m_tokens[ 1 ];
-							m_user.m_ghostImage = m_tokens[ 2 ];
-							m_user.m_thumbnailImage = m_tokens[ 3 ];
-							m_user.m_useCursors = m_tokens[ 4 ];
-							m_user.m_difficulty = m_tokens[ 5 ];
-							m_user.m_game = m_tokens[ 6 ];
-							m_user.m_gameMode = m_tokens[ 7 ];
+							user.m_music = tokens[ 0 ];
+							user.m_sound = tokens[ 1 ];
+							user.m_ghostImage = tokens[ 2 ];
+							user.m_thumbnailImage = tokens[ 3 ];
+							user.m_useCursors = tokens[ 4 ];
+							user.m_difficulty = tokens[ 5 ];
+							user.m_game = tokens[ 6 ];
+							user.m_gameMode = tokens[ 7 ];
 							
-							m_users.Add ( m_userName, m_user );
+							m_users.Add ( userName, user );
 							// The last line in the file becomes the current user.
-							m_lastUser = m_userName;
+							m_lastUser = userName;
 						}
 					}
 				}
 			}
 			catch ( Exception )
 			{
-				User m_user = new User ();
-				if ( !m_users.ContainsKey ( m_user.m_userName ) )
-					m_users.Add ( m_user.m_userName, m_user );
-				m_lastUser = m_user.m_userName;
+				User user = new User ();
+				if ( !m_users.ContainsKey ( user.m_userName ) )
+					m_users.Add ( user.m_userName, user );
+				m_lastUser = user.m_userName;
 			}
 		}
 		
@@ -115,17 +115,17 @@ namespace DXGameBase
 		{
 			if ( !m_users.ContainsKey ( _userName ) )
 			{
-				User m_user = new User ();
-				m_user.m_userName = _userName;
-				m_users.Add ( _userName, m_user );
+				User user = new User ();
+				user.m_userName = _userName;
+				m_users.Add ( _userName, user );
 			}
 			else
 			{
-				User m_temp = m_users[ _userName ];
+				User user = m_users[ _userName ];
 				m_users.Remove ( _userName );
-				Dictionary<string, User> m_buf = new Dictionary<string, User> ( m_users );
-				m_buf.Add ( _userName, m_temp );
-				m_users = m_buf;
+				Dictionary<string, User> users = new Dictionary<string, User> ( m_users );
+				users.Add ( _userName, user );
+				m_users = users;
 			}
 			m_lastUser = _userName;
 		}
@@ -142,9 +142,9 @@ namespace DXGameBase
 				// removed name. GetLastUser then falls back to "user".
 				if ( m_users.Count > 0 )
 				{
-					Dictionary<string,User>.Enumerator m_enum = m_users.GetEnumerator ();
-					if ( m_enum.MoveNext () )
-						m_lastUser = m_enum.Current.Value.m_userName;
+					Dictionary<string,User>.Enumerator enumerator = m_users.GetEnumerator ();
+					if ( enumerator.MoveNext () )
+						m_lastUser = enumerator.Current.Value.m_userName;
 					else
 						m_lastUser = "";
 				}
@@ -163,33 +163,33 @@ namespace DXGameBase
 		/// </summary>
 		public void Save ( string _path, string _fileName )
 		{
-			List<string> m_lines = new List<string> ();
-			Dictionary<string,User>.Enumerator m_enum = m_users.GetEnumerator ();
-			while ( m_enum.MoveNext () )
+			List<string> lines = new List<string> ();
+			Dictionary<string,User>.Enumerator enumerator = m_users.GetEnumerator ();
+			while ( enumerator.MoveNext () )
 			{
-				User m_user = m_enum.Current.Value;
+				User user = enumerator.Current.Value;
 				// The field order must match the token indexes read by the constructor. The name
 				// must stay last.
-				string line = m_user.m_music + " " +
-				                m_user.m_sound + " " +
-				                m_user.m_ghostImage + " " +
-				                m_user.m_thumbnailImage + " " +
-				                m_user.m_useCursors + " " +
-				                m_user.m_difficulty + " " +
-				                m_user.m_game + " " +
-				                m_user.m_gameMode + " " +
-				                m_user.m_lastLevel + " " +
-				                m_user.m_colorSelected + " " +
-				                m_user.m_patternSelected + " " +
-				                m_user.m_snapDistance + " " +
-				                m_user.m_soundVolume + " " +
-				                m_user.m_musicVolume + " " +
-				                m_user.m_userName;
-				m_lines.Add ( line );
+				string line = user.m_music + " " +
+				                user.m_sound + " " +
+				                user.m_ghostImage + " " +
+				                user.m_thumbnailImage + " " +
+				                user.m_useCursors + " " +
+				                user.m_difficulty + " " +
+				                user.m_game + " " +
+				                user.m_gameMode + " " +
+				                user.m_lastLevel + " " +
+				                user.m_colorSelected + " " +
+				                user.m_patternSelected + " " +
+				                user.m_snapDistance + " " +
+				                user.m_soundVolume + " " +
+				                user.m_musicVolume + " " +
+				                user.m_userName;
+				lines.Add ( line );
 			}
 			try
 			{
-				System.IO.File.WriteAllLines ( _path + _fileName, m_lines.ToArray() );
+				System.IO.File.WriteAllLines ( _path + _fileName, lines.ToArray() );
 			}
 			catch ( Exception )
 			{
@@ -209,10 +209,10 @@ namespace DXGameBase
 				return m_users[ "user" ];
 			else
 			{
-				User m_userNew = new User ();
-				m_userNew.m_userName = "user";
-				m_users.Add ( m_userNew.m_userName, m_userNew );
-				return m_users[ m_userNew.m_userName ];
+				User userNew = new User ();
+				userNew.m_userName = "user";
+				m_users.Add ( userNew.m_userName, userNew );
+				return m_users[ userNew.m_userName ];
 			}
 		}
 		
@@ -228,11 +228,11 @@ namespace DXGameBase
 			}
 			else
 			{
-				User m_user = new User ();
+				User user = new User ();
 				m_lastUser = "user";
-				m_user.m_userName = m_lastUser;
-				m_users.Add ( m_user.m_userName, m_user );
-				return m_users[ m_user.m_userName ];
+				user.m_userName = m_lastUser;
+				m_users.Add ( user.m_userName, user );
+				return m_users[ user.m_userName ];
 			}
 		}
 		
