@@ -40,23 +40,23 @@ namespace DXGameBase
         // The path is concatenated directly, so _path must end with a separator.
         string[] fileLines = File.ReadAllLines(_path + _fileName);
 
-        foreach (string file in fileLines)
+        foreach (string fileLine in fileLines)
         {
-          string line = file.Trim();
+          string line = fileLine.Trim();
           // Splitting on an empty separator array splits on any whitespace; the empty fields
           // that consecutive spaces yield are dropped.
-          string[] floats = line.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
+          string[] fields = line.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 
           // Blank lines and lines starting with "#" are skipped as comments.
           if (line.Length >= 1 && line.Substring(0, 1) != "#")
           {
-            int x1 = int.Parse(floats[1]);
-            int y1 = int.Parse(floats[2]);
-            int x2 = int.Parse(floats[3]);
-            int y2 = int.Parse(floats[4]);
+            int x1 = int.Parse(fields[1]);
+            int y1 = int.Parse(fields[2]);
+            int x2 = int.Parse(fields[3]);
+            int y2 = int.Parse(fields[4]);
             // Names are lower-cased, so lookups must use lower case; a duplicate name throws,
             // stopping the load with the entries read so far kept.
-            m_cursors.Add(floats[0].ToLower(), new PointPair(new Point(x1, y1),new Point(x2, y2)));
+            m_cursors.Add(fields[0].ToLower(), new PointPair(new Point(x1, y1),new Point(x2, y2)));
           }
         }
       }

@@ -174,14 +174,14 @@ namespace DXGameBase
                 {
                     Rectangle rect = new Rectangle(0, 0, tmp, tmp);
 
-                    int[] array2 = new int[2];
-                    array2[0] = rect.Height;
-                    array2[1] = rect.Width;
+                    int[] lockSize = new int[2];
+                    lockSize[0] = rect.Height;
+                    lockSize[1] = rect.Width;
 
                     // The shape array is given as rows then columns, matching how the bitmap is
                     // indexed as [row, column], and covers the whole locked rectangle so that
                     // its rows match the texture's.
-                    uint[,] bitmap = (uint[,])m_texture.LockRectangle(typeof(uint), 0, rect, LockFlags.None, array2);
+                    uint[,] bitmap = (uint[,])m_texture.LockRectangle(typeof(uint), 0, rect, LockFlags.None, lockSize);
 
                     for (int j = 0; j < rect.Height; j++)
                     {
@@ -471,15 +471,15 @@ namespace DXGameBase
 
             Graphics g = Graphics.FromImage(bm);
             SolidBrush brush = new SolidBrush(_colour);
-            TextureBrush timageBrush = new TextureBrush(img);
+            TextureBrush imageBrush = new TextureBrush(img);
 
             // The pattern goes down before the colour; swapping the two would hide the tint under
             // the pattern.
-            g.FillRectangle(timageBrush, 0, 0, m_originalWidth, m_originalHeight);
+            g.FillRectangle(imageBrush, 0, 0, m_originalWidth, m_originalHeight);
             g.FillRectangle(brush, 0, 0, m_originalWidth, m_originalHeight);
 
             bm.Save(ms, ImageFormat.Bmp);
-            timageBrush.Dispose();
+            imageBrush.Dispose();
             brush.Dispose();
 
             ms.Position = 0;
@@ -596,11 +596,11 @@ namespace DXGameBase
 
             Rectangle rect = new Rectangle(0, 0, m_textures[_textureID].m_width, m_textures[_textureID].m_height);
 
-            int[] array2 = new int[2];
-            array2[0] = rect.Height;
-            array2[1] = rect.Width;
+            int[] lockSize = new int[2];
+            lockSize[0] = rect.Height;
+            lockSize[1] = rect.Width;
 
-            uint[,] bitmap = (uint[,])m_textures[_textureID].m_texture.LockRectangle(typeof(uint), 0, rect, LockFlags.None, array2);
+            uint[,] bitmap = (uint[,])m_textures[_textureID].m_texture.LockRectangle(typeof(uint), 0, rect, LockFlags.None, lockSize);
 
             for (int j = 0; j < rect.Height; j++)
             {
